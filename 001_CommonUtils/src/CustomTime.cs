@@ -1,0 +1,31 @@
+/*
+ * Holds five interval values, one for each upload or check task, as doubles with no unit fixed
+ * here; a value that is never set stays zero.
+ */
+namespace CommonUtils
+{
+    public class CustomTime
+    {
+        /// <summary>
+        /// 拍表次数
+        /// </summary>
+        public double uploadCounterTime { get; set; }
+        /// <summary>
+        /// 异常信息
+        /// </summary>
+        public double uploadExceptionTime { get; set; }
+        /// <summary>
+        /// 耗材信息
+        /// </summary>
+        public double uploadPowerTime { get; set; }
+        /// <summary>
+        /// 机器信息
+        /// </summary>
+        public double uploadMachineMsgTime { get; set; }
+        /// <summary>
+        /// 检测并上传机器服务的时间
+        /// </summary>
+        public double checkServiceTime { get; set; }
+
+    }
+}
