@@ -25,7 +25,7 @@ namespace CommonUtils.BrandObject
 
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid)?.FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)EnumHelp.MachineColourType.CaseColor ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
 
             Counter c = GetCounter(machineConfig);
             machineConfig.black_white_counter = c.black_white_counter;
@@ -44,10 +44,10 @@ namespace CommonUtils.BrandObject
             {
                 if (DataFunction.IsMateValue(value, MateValueConfigs.FindAll(c => c.Item == "红色粉瓶")))
                 {
-                    return (int)EnumHelp.MachineColourType.CaseColor;
+                    return (int)MachineColourType.Color;
                 }
             }
-            return (int)EnumHelp.MachineColourType.Black;
+            return (int)MachineColourType.WhiteAndBlack;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace CommonUtils.BrandObject
         public override Counter GetCounter(MachineConfig machineConfig)
         {
             Counter counter = new Counter();
-            if (machineConfig.ColourType == (int)EnumHelp.MachineColourType.Black)
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
                 List<TableData> Counter_content = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
 
@@ -103,7 +103,7 @@ namespace CommonUtils.BrandObject
                     LogHelper.WriteLog("黑白机查询不到计数器：" + JsonConvert.SerializeObject(machineConfig), true, machineConfig);
                 }
             }
-            else if (machineConfig.ColourType == (int)EnumHelp.MachineColourType.CaseColor)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 foreach (OidConfig item in ReadConfig.printerOidConfigs.Fujifilm_counter_black)
                 {
@@ -355,7 +355,7 @@ namespace CommonUtils.BrandObject
                     sendPowderData.toneyNum = num;
                 }
 
-                if (machineConfig.ColourType == (int)EnumHelp.MachineColourType.Black)
+                if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                 {
                     sendPowderData.counter = counter.black_white_counter;
                 }
