@@ -366,7 +366,7 @@ namespace CommonUtils
                 var brandAndMode = data.productInfo.Split('/');
                 data.Brand = brandAndMode[0];
                 data.Mode = brandAndMode[1];
-                data.ColourTypeStr = data.colorType== "1702"? "黑白机" : "彩机";
+                data.ColourTypeStr = data.colorType== "1701"? "黑白机" : "彩机";
                 data.groupName = data.deviceGroup.label;
             }
             result.Value = resultData;
