@@ -5,6 +5,9 @@ cd "$(dirname "$0")/.."
 dotnet build PrinterMonitor.slnx -nologo -v q
 export MONO_IOMAP=all
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+# 打印机替身（网络命名空间里的 snmpd），跑完即停
+bash stubs/printer/start.sh
+trap 'bash stubs/printer/stop.sh' EXIT
 out=$(mktemp)
 status=0
 xvfb-run -a mono "$runner" tests/PrinterMonitor.Tests/bin/Debug/PrinterMonitor.Tests.dll -noshadow 2>&1 | tee "$out" || status=$?
