@@ -5,6 +5,8 @@ cd "$(dirname "$0")/.."
 dotnet build PrinterMonitor.slnx -nologo -v q
 export MONO_IOMAP=all
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+# 服务用 ping www.baidu.com 判断网络：指向本机
+grep -q "www.baidu.com" /etc/hosts || echo "127.0.0.1 www.baidu.com" >> /etc/hosts
 # 打印机替身（网络命名空间里的 snmpd），跑完即停
 bash stubs/printer/start.sh
 trap 'bash stubs/printer/stop.sh' EXIT
