@@ -138,7 +138,7 @@ namespace CommonUtils
             {
                 string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 string arguments = $"\"{baseDirectory}{folder}\\downloadFile\" \"{baseDirectory.TrimEnd('\\', '/')}\" \"{oldVersion}\"";
-                Process.Start(new ProcessStartInfo(baseDirectory + folder + "\\" + exeName, arguments) { UseShellExecute = false });
+                Process.Start(new ProcessStartInfo(Path.Combine(baseDirectory, folder, exeName), arguments) { UseShellExecute = false });
                 return new ExecuteResult { IsOk = true };
             }
             catch (Exception ex)
