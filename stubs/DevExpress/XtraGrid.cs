@@ -51,6 +51,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             this.grid = grid;
             grid.Layout += (s, e) => Apply();
+            grid.HandleCreated += (s, e) => Apply();
         }
 
         public GridOptionsView OptionsView { get; } = new GridOptionsView();
