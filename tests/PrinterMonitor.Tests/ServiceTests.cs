@@ -38,6 +38,10 @@ namespace PrinterMonitor.Tests
             DataFunction.WriteTextToFile(Path.Combine(Folder, LocalConfigFileName.HttpConfig), "{\"ip\":\"" + StandIns.Url + "\",\"user\":\"\",\"password\":\"\"}");
             DataFunction.WriteTextToFile(Path.Combine(Folder, LocalConfigFileName.MacMachineNumConfig), "[{\"Mac\":\"02-42-0A-D5-00-02\",\"MachineNumber\":\"M-S\"}]");
             DataFunction.WriteTextToFile(Path.Combine(Folder, LocalConfigFileName.LatestVersion), "1.0.0");
+            File.WriteAllText(Path.Combine(Folder, "log", "old-log.txt"), "");
+            File.SetLastWriteTime(Path.Combine(Folder, "log", "old-log.txt"), DateTime.Now.AddDays(-31));
+            File.WriteAllText(Path.Combine(Folder, "log", "recent-log.txt"), "");
+            File.SetLastWriteTime(Path.Combine(Folder, "log", "recent-log.txt"), DateTime.Now.AddDays(-29));
 
             Runner = ServiceRunner.Create(Path.Combine(Folder, "PrinterMessageService.exe"));
             Runner.Start();
@@ -87,7 +91,7 @@ namespace PrinterMonitor.Tests
         }
 
         [Fact]
-        public void Start_AsksTheServerForTheCustomersTimerSettings_AndSetsTheTimersInMinutes()
+        public void Start_CleansOldLogs_AsksTheServerForTheCustomersTimerSettings_AndSetsTheTimersInMinutes()
         {
             var probe = (ServiceProbe)service.Runner.Domain.CreateInstanceFromAndUnwrap(typeof(ServiceProbe).Assembly.Location, typeof(ServiceProbe).FullName);
 
@@ -96,6 +100,8 @@ namespace PrinterMonitor.Tests
             Assert.Equal(4 * 60000, probe.Interval("_timer3"));
             Assert.Equal(5 * 60000, probe.Interval("_timer5"));
             Assert.Equal(6 * 60000, probe.Interval("_timer6"));
+            Assert.False(File.Exists(Path.Combine(service.Folder, "log", "old-log.txt")));
+            Assert.True(File.Exists(Path.Combine(service.Folder, "log", "recent-log.txt")));
         }
 
         [Fact]
