@@ -12,7 +12,7 @@ bash stubs/printer/start.sh
 trap 'bash stubs/printer/stop.sh' EXIT
 out=$(mktemp)
 status=0
-xvfb-run -a mono "$runner" tests/PrinterMonitor.Tests/bin/Debug/PrinterMonitor.Tests.dll -noshadow 2>&1 | tee "$out" || status=$?
+timeout 1200 xvfb-run -a mono "$runner" tests/PrinterMonitor.Tests/bin/Debug/PrinterMonitor.Tests.dll -noshadow 2>&1 | tee "$out" || status=$?
 python3 - "$out" <<'PY'
 import re, sys
 m = re.search(r'Total: (\d+), Errors: (\d+), Failed: (\d+), Skipped: (\d+)', open(sys.argv[1]).read())

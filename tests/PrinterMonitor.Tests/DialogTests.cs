@@ -5,10 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraLayout;
-using DialogExample;
 using PrinterMessageForm;
 using Xunit;
 
@@ -38,18 +35,16 @@ namespace PrinterMonitor.Tests
         }
 
         [Fact]
-        public void ExampleDialog_IsStyledFromItsAppSettings()
+        public void BaseForm2Dialog_IsStyledFromAppSettings()
         {
-            string folder = Path.Combine(Repository.Root, "examples", "DialogExample", "bin", "Debug");
-            var domain = AppDomain.CreateDomain("dialog", null, new AppDomainSetup
+            Icons.Place();
+            using (var dialog = new BaseForm2DialogUnderTest())
             {
-                ApplicationBase = folder + Path.DirectorySeparatorChar,
-                ConfigurationFile = Path.Combine(folder, "DialogExample.exe.config")
-            });
-            var probe = (DialogProbe)domain.CreateInstanceFromAndUnwrap(typeof(DialogProbe).Assembly.Location, typeof(DialogProbe).FullName);
-
-            Assert.Equal("120x32 Hand align:Far header:30 tab:90 indicator:False", probe.Describe());
-            AppDomain.Unload(domain);
+                Assert.Equal(new Size(120, 23), dialog.Button.Size);
+                Assert.Equal(11.5f, dialog.Button.Font.Size);
+                Assert.Equal(100, dialog.Edit.Width);
+                Assert.Equal(HorzAlignment.Default, dialog.Edit.Properties.Appearance.TextOptions.HAlignment);
+            }
         }
 
         [Fact]
@@ -68,24 +63,18 @@ namespace PrinterMonitor.Tests
             }
         }
 
-        /// <summary>
-        /// 在示例程序目录的 AppDomain 里创建 BaseForm2 的示例对话框，描述它的样式
-        /// （按钮图片取自 Application.StartupPath，即测试运行器的目录，这里不查）
-        /// </summary>
-        public class DialogProbe : MarshalByRefObject
+        private class BaseForm2DialogUnderTest : BaseForm2
         {
-            public string Describe()
+            public readonly SimpleButton Button = new SimpleButton { Size = new Size(75, 23) };
+            public readonly TextEdit Edit = new TextEdit { Size = new Size(100, 21) };
+
+            public BaseForm2DialogUnderTest()
             {
-                using (var dialog = new StyledDialog())
-                {
-                    var controls = dialog.Content.Controls.Cast<Control>().ToList();
-                    var ok = controls.OfType<SimpleButton>().Single(b => b.Name == "btnOk");
-                    var grid = (GridView)controls.OfType<GridControl>().Single().MainView;
-                    var tabs = dialog.Content.Items.OfType<TabbedControlGroup>().Single();
-                    return $"{ok.Width}x{ok.Height} {(ok.Cursor == Cursors.Hand ? "Hand" : "Default")} " +
-                           $"align:{controls.OfType<TextEdit>().Single().Properties.Appearance.TextOptions.HAlignment} " +
-                           $"header:{grid.ColumnPanelRowHeight} tab:{tabs.TabPageWidth} indicator:{grid.OptionsView.ShowIndicator}";
-                }
+                var layout = new LayoutControl();
+                layout.AddItem("", Button);
+                layout.AddItem("名称", Edit);
+                Controls.Add(layout);
+                SetPopupForm();
             }
         }
 

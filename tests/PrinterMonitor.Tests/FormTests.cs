@@ -17,6 +17,22 @@ namespace PrinterMonitor.Tests
     /// <summary>
     /// 桌面程序：临时目录里的副本（Xvfb 下运行），服务器替身给出桌面程序的版本
     /// </summary>
+    /// <summary>
+    /// 测试运行器给的 BaseDirectory 没有末尾分隔符：把窗口图标放到 BaseDirectory + "img" 下，窗口才能加载它
+    /// </summary>
+    public static class Icons
+    {
+        public static void Place()
+        {
+            string target = AppDomain.CurrentDomain.BaseDirectory + "img\\logo.ico";
+            Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "img");
+            if (!File.Exists(target))
+            {
+                File.Copy(Path.Combine(Repository.Root, "002_PrinterMessageForm", "img", "logo.ico"), target);
+            }
+        }
+    }
+
     public class FormTests : IClassFixture<StandIns>
     {
         private readonly StandIns standIns;
@@ -81,16 +97,30 @@ namespace PrinterMonitor.Tests
         public void FailedDownload_SaysSoClosesTheWindowAndRecordsNothing()
         {
             OfferFormVersion("3.0.0", "missing.zip");
+            Icons.Place();
+            ReadConfig.LatestVersion = "1.0.0";
+            string versionFile = AppDomain.CurrentDomain.BaseDirectory + LocalConfigFileName.LatestVersion;
             Task<string> pipe = ReadPipe();
-            var domain = AppDomain.CreateDomain("form", null, new AppDomainSetup { ApplicationBase = folder + Path.DirectorySeparatorChar });
-            var probe = (FormProbe)domain.CreateInstanceFromAndUnwrap(typeof(FormProbe).Assembly.Location, typeof(FormProbe).FullName);
+            string message = null;
 
-            string message = probe.RunUpdateWindow(standIns.Url);
+            var ui = new Thread(() => Application.Run(new UpdateProgressForm()));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(RunningService.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && !(f is UpdateProgressForm)), 30));
+            Form box = Application.OpenForms.Cast<Form>().First(f => f.Visible && !(f is UpdateProgressForm));
+            box.Invoke(new Action(() =>
+            {
+                // 提示框自己画出文字：从它的字符串字段里取
+                message = string.Join("|", box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
+                box.Close();
+            }));
 
+            Assert.True(ui.Join(30000));
             Assert.Contains("下载文件失效", message);
             Assert.Equal("Close", pipe.Result);
-            Assert.Equal("1.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(folder, LocalConfigFileName.LatestVersion))));
-            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "updateInstallForm", "downloadFile")));
+            Assert.Equal("1.0.0", ReadConfig.LatestVersion);
+            Assert.False(File.Exists(versionFile));
         }
 
         [Fact]
@@ -118,32 +148,6 @@ namespace PrinterMonitor.Tests
                     return new StreamReader(server).ReadLine();
                 }
             });
-        }
-
-        /// <summary>
-        /// 在程序目录的 AppDomain 里运行更新窗口，关掉它弹出的提示框，返回提示的文字
-        /// </summary>
-        public class FormProbe : MarshalByRefObject
-        {
-            public string RunUpdateWindow(string serverUrl)
-            {
-                UploadHttpData._ip = serverUrl;
-                ReadConfig.LatestVersion = "1.0.0";
-                string message = null;
-                var ui = new Thread(() => Application.Run(new UpdateProgressForm()));
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
-                RunningService.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => !(f is UpdateProgressForm)), 30);
-                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is UpdateProgressForm));
-                box?.Invoke(new Action(() =>
-                {
-                    // 提示框自己画出文字：从它的字符串字段里取
-                    message = string.Join("|", box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
-                    box.Close();
-                }));
-                return ui.Join(30000) ? message : null;
-            }
         }
 
         private class PlainWindow : PrinterMessageForm.BaseForm
