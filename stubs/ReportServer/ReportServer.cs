@@ -117,11 +117,7 @@ namespace ReportServer
                 {
                     throw new BadInputException("缺少 customerId");
                 }
-                lock (sync)
-                {
-                    Reports.Add(new KeyValuePair<string, JObject>(path, report));
-                    File.AppendAllText(LogPath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {path} {report.ToString(Formatting.None)}{Environment.NewLine}");
-                }
+                Record(path, report);
                 return null;
             }
             switch (path)
@@ -192,16 +188,27 @@ namespace ReportServer
                     throw new BadInputException("缺少 customerId 或 macCode");
                 }
             }
-            lock (sync)
+            foreach (JObject item in items)
             {
-                foreach (JObject item in items)
+                lock (sync)
                 {
                     bindings[(string)item["macCode"]] = (string)item["customerId"];
-                    Reports.Add(new KeyValuePair<string, JObject>("/api/qr-exe/bindDevice", item));
-                    File.AppendAllText(LogPath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} /api/qr-exe/bindDevice {item.ToString(Formatting.None)}{Environment.NewLine}");
                 }
+                Record("/api/qr-exe/bindDevice", item);
             }
             return items.Count;
+        }
+
+        /// <summary>
+        /// 保存收到的数据，并在日志里写一行
+        /// </summary>
+        private void Record(string path, JObject item)
+        {
+            lock (sync)
+            {
+                Reports.Add(new KeyValuePair<string, JObject>(path, item));
+                File.AppendAllText(LogPath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {path} {item.ToString(Formatting.None)}{Environment.NewLine}");
+            }
         }
 
         private JToken Data(string name)
