@@ -60,7 +60,8 @@ namespace CommonUtils
         /// </summary>
         private static TableData Request(UdpClient client, byte pduType, string oid, out byte valueType)
         {
-            int requestId = new Random().Next(1, int.MaxValue);
+            // 不小于 0x800000：四字节编码正好是最短形式（X.690 8.3.2）
+            int requestId = new Random().Next(0x800000, int.MaxValue);
             byte[] varBind = Tlv(0x30, Tlv(0x30, Concat(Tlv(0x06, EncodeOid(oid)), new byte[] { 0x05, 0x00 })));
             byte[] pdu = Tlv(pduType, Concat(Tlv(0x02, EncodeInteger(requestId)), Tlv(0x02, new byte[] { 0 }), Tlv(0x02, new byte[] { 0 }), varBind));
             byte[] message = Tlv(0x30, Concat(Tlv(0x02, new byte[] { 1 }), Tlv(0x04, Encoding.ASCII.GetBytes(Community)), pdu));

@@ -23,7 +23,17 @@ namespace PrinterMessageForm
             new Thread(ListenCloseCommand) { IsBackground = true }.Start();
 
             var latest = UploadHttpData.FindFormLatestVersion();
-            if (!latest.IsOk || latest.Value == null || JObject.Parse(latest.Value.ToString())["versionNumber"]?.ToString() == ReadConfig.LatestVersion)
+            if (!latest.IsOk)
+            {
+                LogHelper.WriteLog("检查更新失败:" + latest.Message);
+                return;
+            }
+            if (latest.Value == null)
+            {
+                LogHelper.WriteLog("没有查询到版本，不更新");
+                return;
+            }
+            if (JObject.Parse(latest.Value.ToString())["versionNumber"]?.ToString() == ReadConfig.LatestVersion)
             {
                 LogHelper.WriteLog("版本已是最新，不用更新");
                 return;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CommonUtils;
 using CommonUtils.BrandObject;
 using Newtonsoft.Json;
@@ -50,7 +51,7 @@ namespace CommonUtilsExample
                 ReadConfig.GetValueConfig();
                 ReadConfig.GetFindNumDatas();
                 var machine = new MachineConfig { IpAddress = args[1], Port = 161 };
-                machine.Brand = SnmpHelper.GetDataByOid(ReadConfig.printerOidConfigs.Brand[0].Oid, machine.IpAddress, machine.Port).Find(c => true)?.Value;
+                machine.Brand = SnmpHelper.GetDataByOid(ReadConfig.printerOidConfigs.Brand[0].Oid, machine.IpAddress, machine.Port).FirstOrDefault()?.Value;
                 BaseObject.CreateBrandObject(DataFunction.GetEnumByDescription<Brand>(machine.Brand)).GetMachineMsg(machine);
                 Console.WriteLine($"品牌: {machine.Brand} 型号: {machine.Mode} 序列号: {machine.MachineSn} 速度: {machine.Speed} " +
                                   $"颜色: {machine.ColourTypeStr} 黑白计数器: {machine.black_white_counter} 彩色计数器: {machine.colour_counter}");

@@ -15,9 +15,6 @@ using Xunit;
 namespace PrinterMonitor.Tests
 {
     /// <summary>
-    /// 桌面程序：临时目录里的副本（Xvfb 下运行），服务器替身给出桌面程序的版本
-    /// </summary>
-    /// <summary>
     /// 测试运行器给的 BaseDirectory 没有末尾分隔符：把窗口图标放到 BaseDirectory + "img" 下，窗口才能加载它
     /// </summary>
     public static class Icons
@@ -33,6 +30,9 @@ namespace PrinterMonitor.Tests
         }
     }
 
+    /// <summary>
+    /// 桌面程序：临时目录里的副本（Xvfb 下运行），服务器替身给出桌面程序的版本
+    /// </summary>
     public class FormTests : IClassFixture<StandIns>
     {
         private readonly StandIns standIns;
@@ -89,8 +89,25 @@ namespace PrinterMonitor.Tests
 
             Assert.True(form.WaitForExit(20000));
             Assert.Contains("版本已是最新，不用更新", Log);
+            Assert.DoesNotContain("检查更新失败", Log);
             Assert.False(Directory.Exists(Path.Combine(folder, "updateInstallForm", "downloadFile")) &&
                          Directory.GetFiles(Path.Combine(folder, "updateInstallForm", "downloadFile")).Any());
+        }
+
+        [Fact]
+        public void UnreachableServer_LogsTheFailedCheckNotUpToDate()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.HttpConfig), "{\"ip\":\"http://127.0.0.1:" + port + "\"}");
+
+            Process form = StartForm();
+
+            Assert.True(form.WaitForExit(20000));
+            Assert.Contains("检查更新失败:", Log);
+            Assert.DoesNotContain("版本已是最新", Log);
         }
 
         [Fact]
