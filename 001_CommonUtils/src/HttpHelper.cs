@@ -361,6 +361,10 @@ namespace CommonUtils
             var getResult = http.Get(url, null);
 
             GetReturnData(getResult, result, "/api/qr-exe/getDeviceList/" + customerId);
+            if (!result.IsOk)
+            {
+                return result;
+            }
             var resultData = JsonConvert.DeserializeObject<List<DeviceList>>(result.Value.ToString());
             foreach (var data in resultData) {
                 var brandAndMode = data.productInfo.Split('/');

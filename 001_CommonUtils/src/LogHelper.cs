@@ -36,6 +36,7 @@ namespace CommonUtils
                 string logPath = AppDomain.CurrentDomain.BaseDirectory + "//log//" + DateTime.Now.ToString("yyyy-MM-dd") + "log.txt";
                 if (!File.Exists(logPath))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(logPath));
                     var fs = File.Create(logPath);
                     fs.Close();
                 }

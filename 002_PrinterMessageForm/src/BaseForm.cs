@@ -72,8 +72,9 @@ namespace PrinterMessageForm
                 // so this side only sends.
                 using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
                 {
-                    // Connect with no timeout waits until the other end of the pipe is listening.
-                    pipeClient.Connect();
+                    // Connect waits at most one second for the other end of the pipe; with nobody
+                    // listening, its TimeoutException lands in the catch below.
+                    pipeClient.Connect(1000);
                     using (StreamWriter writer = new StreamWriter(pipeClient))
                     {
                         writer.WriteLine("Close");

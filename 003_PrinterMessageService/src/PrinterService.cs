@@ -53,15 +53,19 @@ namespace PrinterMessageService
                 LogHelper.WriteLog("快速启动已关闭，无需修改。");
             }
 
-            try
+            // 初始化要等网络（最多重试 5 次），放到后台线程，OnStart 不超过服务启动时限
+            new Thread(() =>
             {
-                InitNew();
-            }
-            catch (Exception e)
-            {
-                LogHelper.WriteLog("初始化失败:" + e.Message);
-                LogHelper.TryCatchLog(e);
-            }
+                try
+                {
+                    InitNew();
+                }
+                catch (Exception e)
+                {
+                    LogHelper.WriteLog("初始化失败:" + e.Message);
+                    LogHelper.TryCatchLog(e);
+                }
+            }) { IsBackground = true }.Start();
            
         }
 
@@ -495,6 +499,7 @@ namespace PrinterMessageService
             if (!IsNetworkAvailable())
             {
                 LogHelper.WriteLog("网络连接失败，取消初始上传");
+                _timer8.Start();
                 return;
             }
 
@@ -529,6 +534,7 @@ namespace PrinterMessageService
                 }
 
                 LogHelper.WriteLog("初始上传失败：" + sb.ToString());
+                _timer8.Start();
             }
         }
 
@@ -570,6 +576,8 @@ namespace PrinterMessageService
             {
                 _timer3.Interval = customTime.uploadPowerTime * 60 * 1000;
             }
+
+            ReadConfig.CustomTime = customTime;
         }
 
         private static void Timer10_Elapsed(object sender, ElapsedEventArgs e)

@@ -75,7 +75,7 @@ namespace UpdateInstallForm
                 LogHelper.WriteLog("开始关闭主程序");
                 using (NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
                 {
-                    pipeStream.Connect();
+                    pipeStream.Connect(1000);
                     using (StreamWriter writer = new StreamWriter(pipeStream))
                     {
                         writer.WriteLine("Close");
@@ -137,6 +137,7 @@ namespace UpdateInstallForm
             catch (Exception e)
             {
                 Console.WriteLine("拷贝文件时发生错误：" + e.Message);
+                throw;
             }
         }
 

@@ -139,6 +139,7 @@ namespace UpdateService
             catch (Exception ex)
             {
                 Console.WriteLine("拷贝文件时发生错误：" + ex.Message);
+                throw;
             }
         }
     }

@@ -41,6 +41,17 @@ namespace PrinterMonitor.Tests
         }
 
         [Fact]
+        public void WriteLog_CreatesAMissingLogFolder()
+        {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log");
+            Directory.Delete(log, true);
+
+            LogHelper.WriteLog("日志目录被删后写入");
+
+            Assert.Contains("日志目录被删后写入", File.ReadAllText(Assert.Single(Directory.GetFiles(log))));
+        }
+
+        [Fact]
         public void CryptoHelper_RoundTripsText_AndDoesNotStoreItPlain()
         {
             string encrypted = CryptoHelper.Encrypt("客户 C001");

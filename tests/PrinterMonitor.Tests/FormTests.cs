@@ -110,10 +110,13 @@ namespace PrinterMonitor.Tests
             Assert.DoesNotContain("版本已是最新", Log);
         }
 
-        [Fact]
-        public void FailedDownload_SaysSoClosesTheWindowAndRecordsNothing()
+        [Theory]
+        [InlineData("missing.zip", "下载文件失效")]
+        [InlineData("broken.zip", "解压失败")]
+        public void FailedDownloadOrUnzip_SaysSoClosesTheWindowAndRecordsNothing(string file, string text)
         {
-            OfferFormVersion("3.0.0", "missing.zip");
+            File.WriteAllText(Path.Combine(standIns.Server.DataDirectory, "files", "broken.zip"), "不是压缩文件");
+            OfferFormVersion("3.0.0", file);
             Icons.Place();
             ReadConfig.LatestVersion = "1.0.0";
             string versionFile = AppDomain.CurrentDomain.BaseDirectory + LocalConfigFileName.LatestVersion;
@@ -134,7 +137,7 @@ namespace PrinterMonitor.Tests
             }));
 
             Assert.True(ui.Join(30000));
-            Assert.Contains("下载文件失效", message);
+            Assert.Contains(text, message);
             Assert.Equal("Close", pipe.Result);
             Assert.Equal("1.0.0", ReadConfig.LatestVersion);
             Assert.False(File.Exists(versionFile));
@@ -152,6 +155,39 @@ namespace PrinterMonitor.Tests
             }
 
             Assert.Equal("Close", pipe.Result);
+
+            // 管道上没有监听者：窗口照样关闭
+            var closing = new Thread(() =>
+            {
+                using (var window = new PlainWindow())
+                {
+                    window.Show();
+                    window.Close();
+                }
+            }) { IsBackground = true };
+            closing.Start();
+            Assert.True(closing.Join(15000));
+        }
+
+        [Fact]
+        public void UpdaterCopyFails_WritesTheOldVersionBack_AndRestartsTheProgram()
+        {
+            OfferFormVersion("1.0.0", "form.zip");
+            string download = Path.Combine(folder, "updateInstallForm", "downloadFile");
+            Directory.CreateDirectory(download);
+            string library = Path.Combine(download, "CommonUtils.dll");
+            File.Copy(Path.Combine(folder, "CommonUtils.dll"), library);
+            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "2.0.0");
+
+            // 下载的文件被占用：拷贝失败
+            using (new FileStream(library, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assembly.LoadFrom(Path.Combine(folder, "updateInstallForm", "UpdateInstallForm.exe")).EntryPoint
+                    .Invoke(null, new object[] { new[] { download, folder, CryptoHelper.Encrypt("1.0.0") } });
+            }
+
+            Assert.Equal("1.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(folder, LocalConfigFileName.LatestVersion))));
+            Assert.True(RunningService.WaitFor(() => Log.Contains("版本已是最新，不用更新"), 30));
         }
 
         private static Task<string> ReadPipe()

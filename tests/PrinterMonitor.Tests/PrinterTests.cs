@@ -84,6 +84,22 @@ namespace PrinterMonitor.Tests
             Assert.DoesNotContain("20001", Sent());
         }
 
+        [Theory]
+        [InlineData("Xerox")]
+        [InlineData("FUJIFILM")]
+        [InlineData("FUJI XEROX")]
+        public void XeroxFaults_WithCodeAndDescription_AreSentAndStoredOnce(string brand)
+        {
+            var machine = Machine(brand, "M-" + brand);
+
+            BaseObject.CreateBrandObject(DataFunction.GetEnumByDescription<Brand>(brand)).UploadException(machine);
+
+            var sent = standIns.Server.ReportsTo("/api/iot-state").Where(r => (string)r["deviceGroupId"] == machine.MachineNo).Select(r => (string)r["stateDescribe"]).ToList();
+            Assert.Contains("Paper jam in tray 1 {10010}", sent);
+            Assert.Equal(sent.Distinct(), sent);
+            Assert.Equal(sent.Count, ReadConfig.hasSendFaultCodes.Count(c => c.deviceGroupId == machine.MachineNo));
+        }
+
         [Fact]
         public void TonerLevels_ReachTheServerWithTheirCounters()
         {

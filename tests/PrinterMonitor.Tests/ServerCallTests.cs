@@ -53,6 +53,7 @@ namespace PrinterMonitor.Tests
 
             Assert.False(UploadHttpData.SendFaultCode(new SendFaultCode { customerId = "C001" }).IsOk);
             Assert.False(UploadHttpData.FindLatestVersion().IsOk);
+            Assert.False(UploadHttpData.GetDeviceList("C001").IsOk);
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace PrinterMonitor.Tests
         public StandIns StandIns { get; } = new StandIns();
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
         public ServiceRunner Runner { get; }
+        public ServiceProbe Probe { get; }
 
         public RunningService()
         {
@@ -45,6 +46,9 @@ namespace PrinterMonitor.Tests
 
             Runner = ServiceRunner.Create(Path.Combine(Folder, "PrinterMessageService.exe"));
             Runner.Start();
+            Probe = (ServiceProbe)Runner.Domain.CreateInstanceFromAndUnwrap(typeof(ServiceProbe).Assembly.Location, typeof(ServiceProbe).FullName);
+            // 初始化在后台线程：等定时器都设好
+            WaitFor(() => Probe.Interval("_timer10") == 60 * 60000, 60);
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds)
@@ -74,6 +78,15 @@ namespace PrinterMonitor.Tests
             Type service = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "PrinterMessageService").GetType("PrinterMessageService.PrinterService");
             return ((System.Timers.Timer)service.GetField(timer, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Interval;
         }
+
+        /// <summary>
+        /// 触发每小时一次的定时设置刷新
+        /// </summary>
+        public void RefreshTimerSettings()
+        {
+            Type service = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "PrinterMessageService").GetType("PrinterMessageService.PrinterService");
+            service.GetMethod("Timer9_Elapsed", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
+        }
     }
 
     public static class Repository
@@ -93,7 +106,7 @@ namespace PrinterMonitor.Tests
         [Fact]
         public void Start_CleansOldLogs_AsksTheServerForTheCustomersTimerSettings_AndSetsTheTimersInMinutes()
         {
-            var probe = (ServiceProbe)service.Runner.Domain.CreateInstanceFromAndUnwrap(typeof(ServiceProbe).Assembly.Location, typeof(ServiceProbe).FullName);
+            var probe = service.Probe;
 
             Assert.Equal(2 * 60000, probe.Interval("_timer1"));
             Assert.Equal(3 * 60000, probe.Interval("_timer2"));
@@ -102,6 +115,21 @@ namespace PrinterMonitor.Tests
             Assert.Equal(6 * 60000, probe.Interval("_timer6"));
             Assert.False(File.Exists(Path.Combine(service.Folder, "log", "old-log.txt")));
             Assert.True(File.Exists(Path.Combine(service.Folder, "log", "recent-log.txt")));
+        }
+
+        [Fact]
+        public void TimerSettingsRefresh_FollowsTheServersSettingsEachTime()
+        {
+            string config = Path.Combine(service.StandIns.Server.DataDirectory, "time-config.json");
+            string settings = File.ReadAllText(config);
+            File.WriteAllText(config, settings.Replace("\"uploadCounterTime\":2", "\"uploadCounterTime\":90"));
+            service.Probe.RefreshTimerSettings();
+            double interval = service.Probe.Interval("_timer1");
+            File.WriteAllText(config, settings);
+            service.Probe.RefreshTimerSettings();
+
+            Assert.Equal(90 * 60000, interval);
+            Assert.Equal(2 * 60000, service.Probe.Interval("_timer1"));
         }
 
         [Fact]
@@ -124,6 +152,31 @@ namespace PrinterMonitor.Tests
             Assert.True(RunningService.WaitFor(() => File.ReadAllText(readme) == "2.0.0", 90));
             Assert.Equal("2.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(service.Folder, LocalConfigFileName.LatestVersion))));
             Assert.True(RunningService.WaitFor(() => Directory.GetFiles(Path.Combine(service.Folder, "updateService", "downloadFile")).Length == 0, 30));
+        }
+    }
+
+    public class ServiceUpdaterTests
+    {
+        [Fact]
+        public void FailedCopy_KeepsTheDownload_AndWritesTheOldVersionBack()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
+            StandIns.CopyDirectory(Path.Combine(Repository.Root, "003_PrinterMessageService", "bin", "Debug"), folder);
+            string download = Path.Combine(folder, "updateService", "downloadFile");
+            Directory.CreateDirectory(download);
+            string exe = Path.Combine(download, "PrinterMessageService.exe");
+            File.Copy(Path.Combine(folder, "PrinterMessageService.exe"), exe);
+            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "2.0.0");
+
+            // 下载的文件被占用：拷贝失败
+            using (new FileStream(exe, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assembly.LoadFrom(Path.Combine(folder, "updateService", "UpdateService.exe")).EntryPoint
+                    .Invoke(null, new object[] { new[] { download, folder, CryptoHelper.Encrypt("1.0.0") } });
+            }
+
+            Assert.True(File.Exists(exe));
+            Assert.Equal("1.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(folder, LocalConfigFileName.LatestVersion))));
         }
     }
 

@@ -285,7 +285,7 @@ namespace CommonUtils.BrandObject
                 {
                     Counter counter = GetCounter(machineConfig);
 
-                    foreach (SendFaultCode sendFaultCode in sendFaultCodes)
+                    foreach (SendFaultCode sendFaultCode in sendFaultCodes.Distinct())
                     {
                         sendFaultCode.blackWhiteCounter = counter.black_white_counter;
                         sendFaultCode.cyanCounter = counter.colour_counter;

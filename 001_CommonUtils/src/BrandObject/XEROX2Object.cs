@@ -212,7 +212,7 @@ namespace CommonUtils.BrandObject
                 if (sendFaultCodes.Count > 0)
                 {
                     Counter counter = GetCounter(machineConfig);
-                    foreach (var sendFaultCode in sendFaultCodes)
+                    foreach (var sendFaultCode in sendFaultCodes.Distinct())
                     {
                         sendFaultCode.blackWhiteCounter = counter.black_white_counter;
                         sendFaultCode.cyanCounter = counter.colour_counter;

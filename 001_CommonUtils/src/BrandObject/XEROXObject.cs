@@ -204,7 +204,7 @@ namespace CommonUtils.BrandObject
                 {
 
                     Counter counter = GetCounter(machineConfig);
-                    foreach (SendFaultCode faultCode in SendDatas)
+                    foreach (SendFaultCode faultCode in SendDatas.Distinct())
                     {
                         faultCode.blackWhiteCounter = counter.black_white_counter;
                         faultCode.cyanCounter = counter.colour_counter;
@@ -304,7 +304,7 @@ namespace CommonUtils.BrandObject
         public void GetNumCode(SendFaultCode sendFaultCode, TableData exceptionData)
         {
             string[] values = exceptionData.Value.Split(' ');
-            string pattern = @"[0-9-]+";
+            string pattern = @"^[0-9-]+$";
             Regex regExp = new Regex(pattern);
             Match match = regExp.Match(values[0]);
             if (match.Success)

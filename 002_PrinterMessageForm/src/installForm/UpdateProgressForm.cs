@@ -65,6 +65,8 @@ namespace PrinterMessageForm.installForm
             catch (Exception ex)
             {
                 LogHelper.WriteLog("文件解压失败：" + ex.Message);
+                XtraMessageBox.Show($"文件解压失败，更新失败，请稍后再试");
+                this.Invoke(new Action(() => this.Close()));
                 return;
             }
             LogHelper.WriteLog("写入新版本");
@@ -84,6 +86,8 @@ namespace PrinterMessageForm.installForm
             if (!data.IsOk)
             {
                 LogHelper.WriteLog("更新服务失败:" + data.Message);
+                XtraMessageBox.Show($"启动更新程序失败，更新失败，请稍后再试");
+                this.Invoke(new Action(() => this.Close()));
             }
         }
 
