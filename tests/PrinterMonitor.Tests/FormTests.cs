@@ -173,18 +173,8 @@ namespace PrinterMonitor.Tests
         public void UpdaterCopyFails_WritesTheOldVersionBack_AndRestartsTheProgram()
         {
             OfferFormVersion("1.0.0", "form.zip");
-            string download = Path.Combine(folder, "updateInstallForm", "downloadFile");
-            Directory.CreateDirectory(download);
-            string library = Path.Combine(download, "CommonUtils.dll");
-            File.Copy(Path.Combine(folder, "CommonUtils.dll"), library);
-            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "2.0.0");
 
-            // 下载的文件被占用：拷贝失败
-            using (new FileStream(library, FileMode.Open, FileAccess.Read, FileShare.None))
-            {
-                Assembly.LoadFrom(Path.Combine(folder, "updateInstallForm", "UpdateInstallForm.exe")).EntryPoint
-                    .Invoke(null, new object[] { new[] { download, folder, CryptoHelper.Encrypt("1.0.0") } });
-            }
+            FailingUpdate.Run(folder, "updateInstallForm", "UpdateInstallForm.exe", "CommonUtils.dll");
 
             Assert.Equal("1.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(folder, LocalConfigFileName.LatestVersion))));
             Assert.True(RunningService.WaitFor(() => Log.Contains("版本已是最新，不用更新"), 30));

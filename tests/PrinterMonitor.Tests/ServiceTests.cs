@@ -73,10 +73,11 @@ namespace PrinterMonitor.Tests
     /// </summary>
     public class ServiceProbe : MarshalByRefObject
     {
+        private static Type Service => AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "PrinterMessageService").GetType("PrinterMessageService.PrinterService");
+
         public double Interval(string timer)
         {
-            Type service = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "PrinterMessageService").GetType("PrinterMessageService.PrinterService");
-            return ((System.Timers.Timer)service.GetField(timer, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Interval;
+            return ((System.Timers.Timer)Service.GetField(timer, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Interval;
         }
 
         /// <summary>
@@ -84,14 +85,36 @@ namespace PrinterMonitor.Tests
         /// </summary>
         public void RefreshTimerSettings()
         {
-            Type service = AppDomain.CurrentDomain.GetAssemblies().Single(a => a.GetName().Name == "PrinterMessageService").GetType("PrinterMessageService.PrinterService");
-            service.GetMethod("Timer9_Elapsed", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
+            Service.GetMethod("Timer9_Elapsed", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
         }
     }
 
     public static class Repository
     {
         public static string Root => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
+    }
+
+    /// <summary>
+    /// 拷贝失败的一次更新：把 folder 里的 file 放进更新程序的下载目录，版本文件写成 2.0.0，
+    /// 占着下载的文件（拷贝因此失败）运行更新程序，旧版本 1.0.0；返回下载的文件
+    /// </summary>
+    public static class FailingUpdate
+    {
+        public static string Run(string folder, string updaterFolder, string updaterExe, string file)
+        {
+            string download = Path.Combine(folder, updaterFolder, "downloadFile");
+            Directory.CreateDirectory(download);
+            string downloaded = Path.Combine(download, file);
+            File.Copy(Path.Combine(folder, file), downloaded);
+            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "2.0.0");
+
+            using (new FileStream(downloaded, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assembly.LoadFrom(Path.Combine(folder, updaterFolder, updaterExe)).EntryPoint
+                    .Invoke(null, new object[] { new[] { download, folder, CryptoHelper.Encrypt("1.0.0") } });
+            }
+            return downloaded;
+        }
     }
 
     public class ServiceTests : IClassFixture<RunningService>
@@ -162,20 +185,10 @@ namespace PrinterMonitor.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
             StandIns.CopyDirectory(Path.Combine(Repository.Root, "003_PrinterMessageService", "bin", "Debug"), folder);
-            string download = Path.Combine(folder, "updateService", "downloadFile");
-            Directory.CreateDirectory(download);
-            string exe = Path.Combine(download, "PrinterMessageService.exe");
-            File.Copy(Path.Combine(folder, "PrinterMessageService.exe"), exe);
-            DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "2.0.0");
 
-            // 下载的文件被占用：拷贝失败
-            using (new FileStream(exe, FileMode.Open, FileAccess.Read, FileShare.None))
-            {
-                Assembly.LoadFrom(Path.Combine(folder, "updateService", "UpdateService.exe")).EntryPoint
-                    .Invoke(null, new object[] { new[] { download, folder, CryptoHelper.Encrypt("1.0.0") } });
-            }
+            string downloaded = FailingUpdate.Run(folder, "updateService", "UpdateService.exe", "PrinterMessageService.exe");
 
-            Assert.True(File.Exists(exe));
+            Assert.True(File.Exists(downloaded));
             Assert.Equal("1.0.0", CryptoHelper.Decrypt(File.ReadAllText(Path.Combine(folder, LocalConfigFileName.LatestVersion))));
         }
     }
