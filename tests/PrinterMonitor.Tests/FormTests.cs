@@ -25,7 +25,7 @@ namespace PrinterMonitor.Tests
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "img");
             if (!File.Exists(target))
             {
-                File.Copy(Path.Combine(Repository.Root, "002_PrinterMessageForm", "img", "logo.ico"), target);
+                File.Copy(Path.Combine(Repository.Root, "PrinterMessageForm", "img", "logo.ico"), target);
             }
         }
     }
@@ -42,7 +42,7 @@ namespace PrinterMonitor.Tests
         {
             this.standIns = standIns;
             UploadHttpData._ip = standIns.Url;
-            StandIns.CopyDirectory(Path.Combine(Repository.Root, "002_PrinterMessageForm", "bin", "Debug"), folder);
+            StandIns.CopyDirectory(Path.Combine(Repository.Root, "PrinterMessageForm", "bin", "Debug"), folder);
             File.WriteAllText(Path.Combine(folder, "readme.txt"), "1.0.0");
             DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.HttpConfig), "{\"ip\":\"" + standIns.Url + "\"}");
             DataFunction.WriteTextToFile(Path.Combine(folder, LocalConfigFileName.LatestVersion), "1.0.0");

@@ -33,7 +33,7 @@ namespace PrinterMonitor.Tests
                 writer.Write("2.0.0");
             }
 
-            StandIns.CopyDirectory(Path.Combine(Repository.Root, "003_PrinterMessageService", "bin", "Debug"), Folder);
+            StandIns.CopyDirectory(Path.Combine(Repository.Root, "PrinterMessageService", "bin", "Debug"), Folder);
             File.WriteAllText(Path.Combine(Folder, "readme.txt"), "1.0.0");
             DataFunction.WriteTextToFile(Path.Combine(Folder, LocalConfigFileName.CustomCode), "C001");
             DataFunction.WriteTextToFile(Path.Combine(Folder, LocalConfigFileName.HttpConfig), "{\"ip\":\"" + StandIns.Url + "\",\"user\":\"\",\"password\":\"\"}");
@@ -184,7 +184,7 @@ namespace PrinterMonitor.Tests
         public void FailedCopy_KeepsTheDownload_AndWritesTheOldVersionBack()
         {
             string folder = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
-            StandIns.CopyDirectory(Path.Combine(Repository.Root, "003_PrinterMessageService", "bin", "Debug"), folder);
+            StandIns.CopyDirectory(Path.Combine(Repository.Root, "PrinterMessageService", "bin", "Debug"), folder);
 
             string downloaded = FailingUpdate.Run(folder, "updateService", "UpdateService.exe", "PrinterMessageService.exe");
 
