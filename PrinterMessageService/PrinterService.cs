@@ -327,70 +327,70 @@ namespace PrinterMessageService
             bool checkTime = CheckTime();
             if (checkTime)
             {
-                _timer6.Interval = ReadConfig.CustomTime.checkServiceTime * 60 * 1000;
-                _timer6.Elapsed += Timer6_Elapsed;
-                _timer6.AutoReset = true;
-                _timer6.Enabled = true;
-                _timer7.Interval = 5 * 1000;
-                _timer7.Elapsed += Timer7_Elapsed;
-                _timer7.AutoReset = false;
-                _timer7.Enabled = true;
+                _checkServiceTimer.Interval = ReadConfig.CustomTime.checkServiceTime * 60 * 1000;
+                _checkServiceTimer.Elapsed += CheckServiceTimer_Elapsed;
+                _checkServiceTimer.AutoReset = true;
+                _checkServiceTimer.Enabled = true;
+                _startCheckServiceTimer.Interval = 5 * 1000;
+                _startCheckServiceTimer.Elapsed += StartCheckServiceTimer_Elapsed;
+                _startCheckServiceTimer.AutoReset = false;
+                _startCheckServiceTimer.Enabled = true;
 
                 LogHelper.WriteLog("授权到期，停止启动相关服务");
 
                 return;
             }
 
-            _timer1.Interval = ReadConfig.CustomTime.uploadCounterTime * 60 * 1000;
-            _timer1.Elapsed += Timer1_Elapsed;
-            _timer1.AutoReset = true;
-            _timer1.Enabled = true;
+            _uploadCounterTimer.Interval = ReadConfig.CustomTime.uploadCounterTime * 60 * 1000;
+            _uploadCounterTimer.Elapsed += UploadCounterTimer_Elapsed;
+            _uploadCounterTimer.AutoReset = true;
+            _uploadCounterTimer.Enabled = true;
 
-            _timer2.Interval = ReadConfig.CustomTime.uploadExceptionTime * 60 * 1000;
-            _timer2.Elapsed += Timer2_Elapsed;
-            _timer2.AutoReset = true;
-            _timer2.Enabled = true;
+            _uploadExceptionTimer.Interval = ReadConfig.CustomTime.uploadExceptionTime * 60 * 1000;
+            _uploadExceptionTimer.Elapsed += UploadExceptionTimer_Elapsed;
+            _uploadExceptionTimer.AutoReset = true;
+            _uploadExceptionTimer.Enabled = true;
 
-            _timer3.Interval = ReadConfig.CustomTime.uploadPowerTime * 60 * 1000;
-            _timer3.Elapsed += Timer3_Elapsed;
-            _timer3.AutoReset = true;
-            _timer3.Enabled = true;
+            _uploadPowderTimer.Interval = ReadConfig.CustomTime.uploadPowerTime * 60 * 1000;
+            _uploadPowderTimer.Elapsed += UploadPowderTimer_Elapsed;
+            _uploadPowderTimer.AutoReset = true;
+            _uploadPowderTimer.Enabled = true;
 
-            _timer4.Interval = 24 * 60 * 60 * 1000;
-            _timer4.Elapsed += Timer4_Elapsed;
-            _timer4.AutoReset = true;
-            _timer4.Enabled = true;
+            _cleanLogTimer.Interval = 24 * 60 * 60 * 1000;
+            _cleanLogTimer.Elapsed += CleanLogTimer_Elapsed;
+            _cleanLogTimer.AutoReset = true;
+            _cleanLogTimer.Enabled = true;
 
 
-            _timer5.Interval = ReadConfig.CustomTime.uploadMachineMsgTime * 60 * 1000;
-            _timer5.Elapsed += Timer5_Elapsed;
-            _timer5.AutoReset = true;
-            _timer5.Enabled = true;
+            _uploadMachineMsgTimer.Interval = ReadConfig.CustomTime.uploadMachineMsgTime * 60 * 1000;
+            _uploadMachineMsgTimer.Elapsed += UploadMachineMsgTimer_Elapsed;
+            _uploadMachineMsgTimer.AutoReset = true;
+            _uploadMachineMsgTimer.Enabled = true;
 
             // 软件更新定时检查
-            _timer6.Interval = ReadConfig.CustomTime.checkServiceTime * 60 * 1000;
-            _timer6.Elapsed += Timer6_Elapsed;
-            _timer6.AutoReset = true;
-            _timer6.Enabled = true;
-            _timer7.Interval = 5 * 1000;
-            _timer7.Elapsed += Timer7_Elapsed;
-            _timer7.AutoReset = false;
-            _timer7.Enabled = true;
+            _checkServiceTimer.Interval = ReadConfig.CustomTime.checkServiceTime * 60 * 1000;
+            _checkServiceTimer.Elapsed += CheckServiceTimer_Elapsed;
+            _checkServiceTimer.AutoReset = true;
+            _checkServiceTimer.Enabled = true;
+            _startCheckServiceTimer.Interval = 5 * 1000;
+            _startCheckServiceTimer.Elapsed += StartCheckServiceTimer_Elapsed;
+            _startCheckServiceTimer.AutoReset = false;
+            _startCheckServiceTimer.Enabled = true;
 
-            _timer8.Interval = 20 * 1000;
-            _timer8.Elapsed += Timer8_Elapsed;
-            _timer8.AutoReset = false;
-            _timer8.Enabled = true;
+            _initialUploadTimer.Interval = 20 * 1000;
+            _initialUploadTimer.Elapsed += InitialUploadTimer_Elapsed;
+            _initialUploadTimer.AutoReset = false;
+            _initialUploadTimer.Enabled = true;
 
-            _timer9.Interval = 1000 * 60 * 60;
-            _timer9.Elapsed += Timer9_Elapsed;
-            _timer9.AutoReset = true;
-            _timer9.Enabled = true;
+            _refreshConfigTimer.Interval = 1000 * 60 * 60;
+            _refreshConfigTimer.Elapsed += RefreshConfigTimer_Elapsed;
+            _refreshConfigTimer.AutoReset = true;
+            _refreshConfigTimer.Enabled = true;
 
-            _timer10.Interval = 1000 * 60 * 60;
-            _timer10.Elapsed += Timer10_Elapsed;
-            _timer10.AutoReset = true;
-            _timer10.Enabled = true;
+            _localMachineTimer.Interval = 1000 * 60 * 60;
+            _localMachineTimer.Elapsed += LocalMachineTimer_Elapsed;
+            _localMachineTimer.AutoReset = true;
+            _localMachineTimer.Enabled = true;
         }
 
         private void GetLocalTime()
@@ -443,26 +443,26 @@ namespace PrinterMessageService
             };
         }
 
-        private static void Timer1_Elapsed(object sender, ElapsedEventArgs e)
+        private static void UploadCounterTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             UploadCounter();
 
             LogHelper.WriteLog("两小时执行一次，上报计数器");
         }
 
-        private static void Timer2_Elapsed(object sender, ElapsedEventArgs e)
+        private static void UploadExceptionTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             UploadException();
             LogHelper.WriteLog("每十分钟执行一次，查询异常");
         }
 
-        private static void Timer3_Elapsed(object sender, ElapsedEventArgs e)
+        private static void UploadPowderTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             UploadPowder();
             LogHelper.WriteLog("两小时执行一次，上报粉量");
         }
 
-        private static void Timer4_Elapsed(object sender, ElapsedEventArgs e)
+        private static void CleanLogTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
@@ -474,32 +474,32 @@ namespace PrinterMessageService
             }
         }
 
-        private static void Timer5_Elapsed(object sender, ElapsedEventArgs e)
+        private static void UploadMachineMsgTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LogHelper.WriteLog("查询机器基本信息且上报");
             UploadMachineMsg(false);
         }
 
-        private static void Timer6_Elapsed(object sender, ElapsedEventArgs e)
+        private static void CheckServiceTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             CheckService();
         }
 
-        private static void Timer7_Elapsed(object sender, ElapsedEventArgs e)
+        private static void StartCheckServiceTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LogHelper.WriteLog("开始检测更新");
             CheckService();
-            _timer7.Stop();
+            _startCheckServiceTimer.Stop();
         }
 
-        private static void Timer8_Elapsed(object sender, ElapsedEventArgs e)
+        private static void InitialUploadTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LogHelper.WriteLog("开始执行初始上传");
 
             if (!IsNetworkAvailable())
             {
                 LogHelper.WriteLog("网络连接失败，取消初始上传");
-                _timer8.Start();
+                _initialUploadTimer.Start();
                 return;
             }
 
@@ -516,7 +516,7 @@ namespace PrinterMessageService
                 UploadPowder();
                 LogHelper.WriteLog("查询粉量并上报结束");
 
-                _timer8.Stop();
+                _initialUploadTimer.Stop();
             }
             catch (Exception exception)
             {
@@ -534,11 +534,11 @@ namespace PrinterMessageService
                 }
 
                 LogHelper.WriteLog("初始上传失败：" + sb.ToString());
-                _timer8.Start();
+                _initialUploadTimer.Start();
             }
         }
 
-        private static void Timer9_Elapsed(object sender, ElapsedEventArgs e)
+        private static void RefreshConfigTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             GetBaseConfig();
 
@@ -554,33 +554,33 @@ namespace PrinterMessageService
 
             if (!ReadConfig.CustomTime.checkServiceTime.Equals(customTime.checkServiceTime))
             {
-                _timer6.Interval = customTime.checkServiceTime * 60 * 1000;
+                _checkServiceTimer.Interval = customTime.checkServiceTime * 60 * 1000;
             }
 
             if (!ReadConfig.CustomTime.uploadCounterTime.Equals(customTime.uploadCounterTime))
             {
-                _timer1.Interval = customTime.uploadCounterTime * 60 * 1000;
+                _uploadCounterTimer.Interval = customTime.uploadCounterTime * 60 * 1000;
             }
 
             if (!ReadConfig.CustomTime.uploadExceptionTime.Equals(customTime.uploadExceptionTime))
             {
-                _timer2.Interval = customTime.uploadExceptionTime * 60 * 1000;
+                _uploadExceptionTimer.Interval = customTime.uploadExceptionTime * 60 * 1000;
             }
 
             if (!ReadConfig.CustomTime.uploadMachineMsgTime.Equals(customTime.uploadMachineMsgTime))
             {
-                _timer5.Interval = customTime.uploadMachineMsgTime * 60 * 1000;
+                _uploadMachineMsgTimer.Interval = customTime.uploadMachineMsgTime * 60 * 1000;
             }
 
             if (!ReadConfig.CustomTime.uploadPowerTime.Equals(customTime.uploadPowerTime))
             {
-                _timer3.Interval = customTime.uploadPowerTime * 60 * 1000;
+                _uploadPowderTimer.Interval = customTime.uploadPowerTime * 60 * 1000;
             }
 
             ReadConfig.CustomTime = customTime;
         }
 
-        private static void Timer10_Elapsed(object sender, ElapsedEventArgs e)
+        private static void LocalMachineTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             LogHelper.WriteLog("开始查询本地机器");
             ReadConfig.GetLocalMachineConfigs();
@@ -782,18 +782,18 @@ namespace PrinterMessageService
 
         #endregion
 
-        private static System.Timers.Timer _timer1 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer2 = new System.Timers.Timer();
+        private static System.Timers.Timer _uploadCounterTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _uploadExceptionTimer = new System.Timers.Timer();
 
-        private static System.Timers.Timer _timer3 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer4 = new System.Timers.Timer();
+        private static System.Timers.Timer _uploadPowderTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _cleanLogTimer = new System.Timers.Timer();
 
-        private static System.Timers.Timer _timer5 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer6 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer7 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer8 = new System.Timers.Timer();
+        private static System.Timers.Timer _uploadMachineMsgTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _checkServiceTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _startCheckServiceTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _initialUploadTimer = new System.Timers.Timer();
 
-        private static System.Timers.Timer _timer9 = new System.Timers.Timer();
-        private static System.Timers.Timer _timer10 = new System.Timers.Timer();
+        private static System.Timers.Timer _refreshConfigTimer = new System.Timers.Timer();
+        private static System.Timers.Timer _localMachineTimer = new System.Timers.Timer();
     }
 }

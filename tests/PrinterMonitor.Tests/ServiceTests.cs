@@ -48,7 +48,7 @@ namespace PrinterMonitor.Tests
             Runner.Start();
             Probe = (ServiceProbe)Runner.Domain.CreateInstanceFromAndUnwrap(typeof(ServiceProbe).Assembly.Location, typeof(ServiceProbe).FullName);
             // 初始化在后台线程：等定时器都设好
-            WaitFor(() => Probe.Interval("_timer10") == 60 * 60000, 60);
+            WaitFor(() => Probe.Interval("_localMachineTimer") == 60 * 60000, 60);
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds)
@@ -85,7 +85,7 @@ namespace PrinterMonitor.Tests
         /// </summary>
         public void RefreshTimerSettings()
         {
-            Service.GetMethod("Timer9_Elapsed", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
+            Service.GetMethod("RefreshConfigTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
         }
     }
 
@@ -131,11 +131,11 @@ namespace PrinterMonitor.Tests
         {
             var probe = service.Probe;
 
-            Assert.Equal(2 * 60000, probe.Interval("_timer1"));
-            Assert.Equal(3 * 60000, probe.Interval("_timer2"));
-            Assert.Equal(4 * 60000, probe.Interval("_timer3"));
-            Assert.Equal(5 * 60000, probe.Interval("_timer5"));
-            Assert.Equal(6 * 60000, probe.Interval("_timer6"));
+            Assert.Equal(2 * 60000, probe.Interval("_uploadCounterTimer"));
+            Assert.Equal(3 * 60000, probe.Interval("_uploadExceptionTimer"));
+            Assert.Equal(4 * 60000, probe.Interval("_uploadPowderTimer"));
+            Assert.Equal(5 * 60000, probe.Interval("_uploadMachineMsgTimer"));
+            Assert.Equal(6 * 60000, probe.Interval("_checkServiceTimer"));
             Assert.False(File.Exists(Path.Combine(service.Folder, "log", "old-log.txt")));
             Assert.True(File.Exists(Path.Combine(service.Folder, "log", "recent-log.txt")));
         }
@@ -147,12 +147,12 @@ namespace PrinterMonitor.Tests
             string settings = File.ReadAllText(config);
             File.WriteAllText(config, settings.Replace("\"uploadCounterTime\":2", "\"uploadCounterTime\":90"));
             service.Probe.RefreshTimerSettings();
-            double interval = service.Probe.Interval("_timer1");
+            double interval = service.Probe.Interval("_uploadCounterTimer");
             File.WriteAllText(config, settings);
             service.Probe.RefreshTimerSettings();
 
             Assert.Equal(90 * 60000, interval);
-            Assert.Equal(2 * 60000, service.Probe.Interval("_timer1"));
+            Assert.Equal(2 * 60000, service.Probe.Interval("_uploadCounterTimer"));
         }
 
         [Fact]
