@@ -142,10 +142,10 @@ namespace CommonUtils.BrandObject
             if (tableDatas != null && tableDatas.Count > 0)
             {
                 int? machineState = null;
-                List<TableData> temsd = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.MachineState);
-                if (temsd.Count > 0)
+                List<TableData> machineStateData = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.MachineState);
+                if (machineStateData.Count > 0)
                 {
-                    machineState = temsd.Max(c => Convert.ToInt32(c.Value));
+                    machineState = machineStateData.Max(c => Convert.ToInt32(c.Value));
                 }
 
                 List<SendFaultCode> currentFaultCodes = new List<SendFaultCode>();

@@ -123,15 +123,15 @@ namespace CommonUtils.BrandObject
             {
                 foreach (var oidConfig in ReadConfig.printerOidConfigs.Epson_counter_black)
                 {
-                    var temp = new List<OidConfig>
+                    var oids = new List<OidConfig>
                     {
                        new OidConfig{ Brand=oidConfig.Brand, Oid=oidConfig.Oid,Mode=oidConfig.Mode}
                     };
-                    string value = GetValueByOid.GetValue(machineConfig, temp)?.FirstOrDefault()?.Value;
-                    var value2 = DataFunction.ConvertToInt64(value);
-                    if (value2 > 0)
+                    string value = GetValueByOid.GetValue(machineConfig, oids)?.FirstOrDefault()?.Value;
+                    var num = DataFunction.ConvertToInt64(value);
+                    if (num > 0)
                     {
-                        counter.black_white_counter = value2;
+                        counter.black_white_counter = num;
                         break;
                     }
                 }
@@ -142,15 +142,15 @@ namespace CommonUtils.BrandObject
                 }
                 foreach (var oidConfig in ReadConfig.printerOidConfigs.Epson_counter_color)
                 {
-                    var temp = new List<OidConfig>
+                    var oids = new List<OidConfig>
                     {
                        new OidConfig{ Brand=oidConfig.Brand, Oid=oidConfig.Oid,Mode=oidConfig.Mode}
                     };
-                    string value = GetValueByOid.GetValue(machineConfig, temp)?.FirstOrDefault()?.Value;
-                    var value2 = DataFunction.ConvertToInt64(value);
-                    if (value2 > 0)
+                    string value = GetValueByOid.GetValue(machineConfig, oids)?.FirstOrDefault()?.Value;
+                    var num = DataFunction.ConvertToInt64(value);
+                    if (num > 0)
                     {
-                        counter.colour_counter = value2;
+                        counter.colour_counter = num;
                         break;
                     }
                 }

@@ -27,9 +27,9 @@ namespace CommonUtils.BrandObject
             machineConfig.ColourType = GetColor(machineConfig);
             machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
 
-            Counter c = GetCounter(machineConfig);
-            machineConfig.black_white_counter = c.black_white_counter;
-            machineConfig.colour_counter = c.colour_counter;
+            Counter counter = GetCounter(machineConfig);
+            machineConfig.black_white_counter = counter.black_white_counter;
+            machineConfig.colour_counter = counter.colour_counter;
         }
 
         /// <summary>
@@ -77,9 +77,9 @@ namespace CommonUtils.BrandObject
             Counter counter = new Counter();
             if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
-                List<TableData> Counter_content = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
+                List<TableData> counterContent = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
 
-                foreach (TableData item in Counter_content)
+                foreach (TableData item in counterContent)
                 {
                     if (DataFunction.IsMateValue(item.Value, MateValueConfigs.FindAll(c => c.Item == "黑白机-计数器")))
                     {
@@ -347,8 +347,8 @@ namespace CommonUtils.BrandObject
 
                 if (total > 0 && num > 0)
                 {
-                    double result = (double)num / (double)total;
-                    sendPowderData.toneyNum = DataFunction.ConvertToInt64(result.ToString("0%").Replace("%", ""));
+                    double ratio = (double)num / total;
+                    sendPowderData.toneyNum = DataFunction.ConvertToInt64(ratio.ToString("0%").Replace("%", ""));
                 }
                 else
                 {
@@ -375,11 +375,11 @@ namespace CommonUtils.BrandObject
                     }
                 }
 
-                ExecuteResult result1 = UploadHttpData.SendPowerData(sendPowderData);
+                ExecuteResult result = UploadHttpData.SendPowerData(sendPowderData);
 
-                if (!result1.IsOk)
+                if (!result.IsOk)
                 {
-                    LogHelper.WriteLog("上报机器粉量数据失败：" + result1.Message + " 机器数据：" + JsonConvert.SerializeObject(machineConfig));
+                    LogHelper.WriteLog("上报机器粉量数据失败：" + result.Message + " 机器数据：" + JsonConvert.SerializeObject(machineConfig));
                 }
             }
         }

@@ -243,9 +243,9 @@ namespace CommonUtils.BrandObject
 
         public override void UploadPowder(MachineConfig machineConfig)
         {
-            var Counter = GetCounter(machineConfig);
-            var Powder_Bottle = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Powder_Bottle);
-            if (Powder_Bottle == null || Powder_Bottle.Count == 0)
+            var counter = GetCounter(machineConfig);
+            var powderBottles = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Powder_Bottle);
+            if (powderBottles == null || powderBottles.Count == 0)
             {
                 LogHelper.WriteLog("机器查询不到粉瓶配置：" + JsonConvert.SerializeObject(machineConfig), true, machineConfig);
             }
@@ -261,8 +261,8 @@ namespace CommonUtils.BrandObject
                         toneybottleName = "",
                         toneyNum = 0,
                         counter = 0,
-                        blackWhiteCounter = Counter.black_white_counter,
-                        cyanCounter = Counter.colour_counter
+                        blackWhiteCounter = counter.black_white_counter,
+                        cyanCounter = counter.colour_counter
                     };
                     powderData.toneybottleName = powderItem.Value;
                     powderData.toneyNum = DataFunction.ConvertToInt64(GetValueByOid.GetValueByTwoOid(machineConfig, powderItem.Oid, ReadConfig.printerOidConfigs.Powder_Num).FirstOrDefault()?.Value);
@@ -271,23 +271,23 @@ namespace CommonUtils.BrandObject
                     if (machineConfig.ColourType == 0)
                     {
                         //黑机只上传黑色，黑色=统计计数器(BW)
-                        powderData.counter = Counter.black_white_counter;
+                        powderData.counter = counter.black_white_counter;
                     }
                     else
                     {
                         if (DataFunction.IsMateValue(powderItem.Value, BaseObject.MateValueConfigs.FindAll(c=>c.Item == "黑色粉瓶")))
                         {
                             //黑色=统计计数器(BW)
-                            powderData.counter = Counter.black_white_counter;
+                            powderData.counter = counter.black_white_counter;
                         }
                         else if (DataFunction.IsMateValue(powderItem.Value, BaseObject.MateValueConfigs.FindAll(c => c.Item == "第五色粉瓶")))
                         {
                             //第五色=统计计数器(第五色）
-                            powderData.counter = Counter.fifth_counter;
+                            powderData.counter = counter.fifth_counter;
                         }
                         else
                         {
-                            powderData.counter = Counter.colour_counter;
+                            powderData.counter = counter.colour_counter;
                         }
                     }
                     #endregion

@@ -20,18 +20,18 @@ namespace CommonUtils.BrandObject
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid)?.FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
             machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
-            var s = GetCounter(machineConfig);
-            machineConfig.black_white_counter = s.black_white_counter;
-            machineConfig.colour_counter = s.colour_counter;
+            var counter = GetCounter(machineConfig);
+            machineConfig.black_white_counter = counter.black_white_counter;
+            machineConfig.colour_counter = counter.colour_counter;
         }
 
         private static int GetColor(MachineConfig machineConfig)
         {
             List<TableData> contents = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
-            List<string> strs = contents.Select(c => c.Value).ToList();
-            foreach (string str in strs)
+            List<string> values = contents.Select(c => c.Value).ToList();
+            foreach (string value in values)
             {
-                if (str.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "彩色计数器")))
+                if (value.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "彩色计数器")))
                 {
                     return 1;
                 }
@@ -67,22 +67,21 @@ namespace CommonUtils.BrandObject
                 var content = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (TableData item in content)
                 {
-                    bool ismate = item.Value.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "黑白机-计数器"));
-                    if (ismate)
+                    if (item.Value.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "黑白机-计数器")))
                     {
                         var counter_num = GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Counter_num)?.FirstOrDefault()?.Value;
-                        long b_c = counter_num.ConvertToInt64();
-                        if (b_c > 0)
+                        long value = counter_num.ConvertToInt64();
+                        if (value > 0)
                         {
-                            result.black_white_counter = b_c;
+                            result.black_white_counter = value;
                         }
                     }
                 }
                 if (result.black_white_counter == 0)
                 {
-                    var counter = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_blackMachine)?.FirstOrDefault()?.Value;
-                    long b_c = counter.ConvertToInt64();
-                    result.black_white_counter = b_c;
+                    var counter_blackMachine = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_blackMachine)?.FirstOrDefault()?.Value;
+                    long value = counter_blackMachine.ConvertToInt64();
+                    result.black_white_counter = value;
                 }
                 if (result.black_white_counter == 0)
                 {
@@ -172,10 +171,10 @@ namespace CommonUtils.BrandObject
             if (machine_exception_contents != null && machine_exception_contents.Count > 0)
             {
                 var machine_state_contents = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.MachineState);
-                int? max = null;
+                int? machineState = null;
                 if (machine_state_contents.Count > 0)
                 {
-                    max = machine_state_contents.Max(c => Convert.ToInt32(c.Value));
+                    machineState = machine_state_contents.Max(c => Convert.ToInt32(c.Value));
                 }
                 List<SendFaultCode> currentFaultCodes = new List<SendFaultCode>();
                 foreach (var exceptionitem in machine_exception_contents)
@@ -187,7 +186,7 @@ namespace CommonUtils.BrandObject
                         deviceGroupId = machineConfig.MachineNo,
                         customerId = machineConfig.CustomerId,
                         reportTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
-                        machineStateCode = max,
+                        machineStateCode = machineState,
                         scCode = "",
                         jam_code = "",
                         stateDescribe = "",
@@ -243,8 +242,8 @@ namespace CommonUtils.BrandObject
         public override void UploadPowder(MachineConfig machineConfig)
         {
             var counter = GetCounter(machineConfig);
-            var v = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Powder_Bottle);
-            if (v == null || v.Count == 0)
+            var powderBottles = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Powder_Bottle);
+            if (powderBottles == null || powderBottles.Count == 0)
             {
                 LogHelper.WriteLog("机器查询不到粉瓶配置：" + JsonConvert.SerializeObject(machineConfig), true, machineConfig);
                 return;
@@ -263,16 +262,16 @@ namespace CommonUtils.BrandObject
                     cyanCounter = counter.colour_counter,
                 };
                 sendPowderData.toneybottleName = item.Value;
-                long val = GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Num)?.FirstOrDefault()?.Value.ConvertToInt64() ?? 0;
-                long tol = GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Total)?.FirstOrDefault()?.Value.ConvertToInt64() ?? 0;
-                if (tol > 0 && val > 0)
+                long num = GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Num)?.FirstOrDefault()?.Value.ConvertToInt64() ?? 0;
+                long total = GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Total)?.FirstOrDefault()?.Value.ConvertToInt64() ?? 0;
+                if (total > 0 && num > 0)
                 {
-                    double rrr = (double)val / (double)tol;
-                    sendPowderData.toneyNum = rrr.ToString("0%").Replace("%", "").ConvertToInt64();
+                    double ratio = (double)num / total;
+                    sendPowderData.toneyNum = ratio.ToString("0%").Replace("%", "").ConvertToInt64();
                 }
                 else
                 {
-                    sendPowderData.toneyNum = val;
+                    sendPowderData.toneyNum = num;
                 }
                 if (machineConfig.ColourType == 0)
                 {
@@ -306,9 +305,9 @@ namespace CommonUtils.BrandObject
         /// <param name="exceptionData"></param>
         public void GetNumCode(SendFaultCode sendFaultCode, TableData exceptionData)
         {
-            string[] mate_str = exceptionData.Value.Split(' ');
-            sendFaultCode.numCode = mate_str[0];
-            sendFaultCode.scCode = mate_str[0];
+            string[] values = exceptionData.Value.Split(' ');
+            sendFaultCode.numCode = values[0];
+            sendFaultCode.scCode = values[0];
             sendFaultCode.stateDescribe = exceptionData.Value.Replace(sendFaultCode.numCode + " ", "");
         }
         /// <summary>
@@ -351,14 +350,14 @@ namespace CommonUtils.BrandObject
             string brandAndMode = GetValueByOid.GetValue_XeBrandAndMode(machineConfig, ReadConfig.printerOidConfigs.BrandAndMode)?.FirstOrDefault()?.Value;
             if (!string.IsNullOrEmpty(brandAndMode))
             {
-                string patternStr = @"Xerox\s(.*?)\swith";
-                Regex r = new Regex(patternStr);
-                var m = r.Match(brandAndMode);
-                if (m.Success)
+                string pattern = @"Xerox\s(.*?)\swith";
+                Regex regex = new Regex(pattern);
+                var match = regex.Match(brandAndMode);
+                if (match.Success)
                 {
-                    string mm = m.Groups[1].Value;
-                    machineConfig.Mode = mm;
-                    Console.WriteLine(mm);
+                    string mode = match.Groups[1].Value;
+                    machineConfig.Mode = mode;
+                    Console.WriteLine(mode);
                 }
                 else
                 {

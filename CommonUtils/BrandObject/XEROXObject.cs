@@ -247,7 +247,7 @@ namespace CommonUtils.BrandObject
             {
                 foreach (TableData item in GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Powder_Bottle))
                 {
-                    SendPowderData powerDta = new SendPowderData()
+                    SendPowderData powderData = new SendPowderData()
                     {
                         deviceGroupId = machineConfig.MachineNo,
                         customerId = machineConfig.CustomerId,
@@ -258,40 +258,40 @@ namespace CommonUtils.BrandObject
                         blackWhiteCounter = counter.black_white_counter,
                         cyanCounter = counter.colour_counter
                     };
-                    powerDta.toneybottleName = item.Value;
+                    powderData.toneybottleName = item.Value;
                     var valnum = DataFunction.ConvertToInt64(GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Num).FirstOrDefault()?.Value);// 剩余值
                     var valtotal = DataFunction.ConvertToInt64(GetValueByOid.GetValueByTwoOid(machineConfig, item.Oid, ReadConfig.printerOidConfigs.Powder_Total).FirstOrDefault()?.Value);// 总数值
                     if (valtotal > 0 && valnum > 0)
                     {
-                        double radio = (double)valnum / (double)valtotal;
-                        powerDta.toneyNum = DataFunction.ConvertToInt64(radio.ToString("0%").Replace("%", ""));// 剩余值
+                        double ratio = (double)valnum / valtotal;
+                        powderData.toneyNum = DataFunction.ConvertToInt64(ratio.ToString("0%").Replace("%", ""));// 剩余值
 
                     }
                     else
                     {
-                        powerDta.toneyNum = valnum;
+                        powderData.toneyNum = valnum;
                     }
                     if (machineConfig.ColourType == 0)
                     {
-                        powerDta.counter = counter.black_white_counter;
+                        powderData.counter = counter.black_white_counter;
                     }
                     else
                     {
                         if (DataFunction.IsMateValue(item.Value, MateValueConfigs.FindAll(c => c.Item == "黑色粉瓶")))
                         {
-                            powerDta.counter = counter.black_white_counter;
+                            powderData.counter = counter.black_white_counter;
                         }
                         else if (DataFunction.IsMateValue(item.Value, MateValueConfigs.FindAll(c => c.Item == "第五色粉瓶")))
                         {
-                            powerDta.counter = counter.fifth_counter;
+                            powderData.counter = counter.fifth_counter;
                         }
                         else
                         {
-                            powerDta.counter = counter.colour_counter;
+                            powderData.counter = counter.colour_counter;
                         }
                     }
                     // 数据上报
-                    var httpRes = UploadHttpData.SendPowerData(powerDta);
+                    var httpRes = UploadHttpData.SendPowerData(powderData);
                     if (!httpRes.IsOk)
                     {
                         LogHelper.WriteLog("上报机器粉量数据失败：" + httpRes.Message + " 机器数据：" + JsonConvert.SerializeObject(machineConfig), false, null);
@@ -323,10 +323,10 @@ namespace CommonUtils.BrandObject
 
         private bool CheckNumData(SendFaultCode sendFaultCode)
         {
-            var res = FindNumDatas.Where(c => c.series.Split('/').Where(x => !string.IsNullOrEmpty(x)).Contains(sendFaultCode.kernelType)).ToList();
-            if (res.Count > 0)
+            var findNumDatas = FindNumDatas.Where(c => c.series.Split('/').Where(x => !string.IsNullOrEmpty(x)).Contains(sendFaultCode.kernelType)).ToList();
+            if (findNumDatas.Count > 0)
             {
-                if (res.Any(c => c.numCode == sendFaultCode.numCode && c.state == "是"))
+                if (findNumDatas.Any(c => c.numCode == sendFaultCode.numCode && c.state == "是"))
                 {
                     return false;
                 }
