@@ -137,25 +137,24 @@ namespace PrinterMessageForm
             // 关闭窗体的最大化按钮
             this.MaximizeBox = false;
             // 加载程序文件的ico图标
-            Icon ico = new Icon(System.AppDomain.CurrentDomain.BaseDirectory + "img\\" + "logo" + ".ico");
             // The icon file is loaded from an img folder next to the program, and the constructor
             // throws if it is missing.
-            this.Icon = ico;
+            this.Icon = new Icon(System.AppDomain.CurrentDomain.BaseDirectory + "img\\logo.ico");
             // 遍历窗体的每个控件
-            foreach (Control action in this.Controls)
+            foreach (Control control in this.Controls)
             {
                 // 判断控件类型
-                if (action is LayoutControl)
+                if (control is LayoutControl)
                 {
                     // Only top-level controls and the direct children of a Panel are searched
                     // here; deeper layouts are reached through the recursion in SetLayoutControl.
-                    SetLayoutControl(action as LayoutControl);
+                    SetLayoutControl(control as LayoutControl);
                 }
                 // 判断为panel面板
-                if (action is Panel)
+                if (control is Panel)
                 {
                     // 遍历Panel的子控件
-                    foreach (Control ctrl in action.Controls)
+                    foreach (Control ctrl in control.Controls)
                     {
                         // 判断控件类型
                         if (ctrl is LayoutControl)
@@ -198,9 +197,7 @@ namespace PrinterMessageForm
                 // 判断为组
                 if (item is LayoutControlGroup)
                 {
-                    // Parsing "Far" ignoring case yields HorzAlignment.Far, so group captions are
-                    // right-aligned.
-                    item.AppearanceItemCaption.TextOptions.HAlignment = (HorzAlignment)Enum.Parse(typeof(HorzAlignment), "Far", true);
+                    item.AppearanceItemCaption.TextOptions.HAlignment = HorzAlignment.Far;
                 }
                 // 判断为按钮
                 if (item is LayoutControlItem && (item as LayoutControlItem).Control is SimpleButton)
@@ -212,7 +209,7 @@ namespace PrinterMessageForm
                 // 判断为自动兼容背景颜色的图片框
                 if (item is LayoutControlItem && (item as LayoutControlItem).Control is PictureEdit)
                 {
-                    ((item as LayoutControlItem).Control as PictureEdit).BackColor = Color.FromName("White");
+                    ((item as LayoutControlItem).Control as PictureEdit).BackColor = Color.White;
                 }
             }
             // 遍历布局控件的控件

@@ -143,11 +143,10 @@ namespace PrinterMessageForm {
         /// </summary>
         protected void SetPopupForm() {
             //设置窗口图标
-            Icon ico = new Icon(System.AppDomain.CurrentDomain.BaseDirectory + "img\\logo.ico");
             // The icon comes from img\logo.ico, appended directly to
             // AppDomain.CurrentDomain.BaseDirectory. The button images come from a separate folder
             // under Application.StartupPath.
-            Icon = ico;
+            Icon = new Icon(System.AppDomain.CurrentDomain.BaseDirectory + "img\\logo.ico");
 
             //设置所有组件
             foreach (Control c in this.Controls) {
@@ -740,9 +739,9 @@ namespace PrinterMessageForm {
                     // Falls back to LeftCenter both when the key is missing and when its value
                     // cannot be parsed as an ImageAlignToText.
                     string value = GetConfigValue("ButtonImageAlign", "LeftCenter");
-                    ImageAlignToText whichType;
-                    if (Enum.TryParse<ImageAlignToText>(value, out whichType)) {
-                        _buttonImageAlign = whichType;
+                    ImageAlignToText align;
+                    if (Enum.TryParse<ImageAlignToText>(value, out align)) {
+                        _buttonImageAlign = align;
                     } else {
                         _buttonImageAlign = ImageAlignToText.LeftCenter;
                     }

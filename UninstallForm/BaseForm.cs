@@ -61,8 +61,7 @@ namespace UninstallForm
             {
                 if (item is LayoutControlGroup)
                 {
-                    (item as LayoutControlGroup).AppearanceItemCaption.TextOptions.HAlignment =
-                    (DevExpress.Utils.HorzAlignment)Enum.Parse(typeof(DevExpress.Utils.HorzAlignment), "Far", true);
+                    (item as LayoutControlGroup).AppearanceItemCaption.TextOptions.HAlignment = HorzAlignment.Far;
                 }
                 // Items are checked by their hosted control type, so only button and picture
                 // editor items are restyled.
@@ -72,7 +71,7 @@ namespace UninstallForm
                 }
                 if (item is LayoutControlItem && (item as LayoutControlItem).Control is PictureEdit)
                 {
-                    ((item as LayoutControlItem).Control as PictureEdit).BackColor = Color.FromName("LightGray");
+                    ((item as LayoutControlItem).Control as PictureEdit).BackColor = Color.LightGray;
                 }
             }
 

@@ -21,27 +21,27 @@ namespace PrinterMessageForm.installForm
 
         private void CheckService()
         {
-            var key = CryptoHelper.Encrypt(ReadConfig.LatestVersion);
+            var encryptVersionCode = CryptoHelper.Encrypt(ReadConfig.LatestVersion);
 
             UpdateProcess("检查本地文件...", 10);
             //1.查询最新的更新文件
-            var fileUrl = UploadHttpData.FindFormLatestVersion();
+            var execute = UploadHttpData.FindFormLatestVersion();
 
             string targetPath = AppDomain.CurrentDomain.BaseDirectory + "updateInstallForm\\downloadFile\\file.zip";
             JObject jsonData = null;
             UpdateProcess("查询最新文件...", 30);
-            if (fileUrl.IsOk)
+            if (execute.IsOk)
             {
-                jsonData = JObject.Parse(fileUrl.Value.ToString());
+                jsonData = JObject.Parse(execute.Value.ToString());
 
                 //下载文件到本地磁盘
                 UpdateProcess("下载文件...", 50);
                 JObject formFileJson = JObject.Parse(jsonData["installFile"].ToString());
 
-                var formData = UploadHttpData.DownloadLatestFile(formFileJson["url"].ToString(), targetPath);
-                if (!formData.IsOk)
+                var download = UploadHttpData.DownloadLatestFile(formFileJson["url"].ToString(), targetPath);
+                if (!download.IsOk)
                 {
-                    XtraMessageBox.Show($"下载文件失效，更新失败，请稍后再试");
+                    XtraMessageBox.Show("下载文件失效，更新失败，请稍后再试");
                     this.Invoke(new Action(() => this.Close()));
 
                     return;
@@ -50,8 +50,8 @@ namespace PrinterMessageForm.installForm
             else
             {
                 //日志记录
-                LogHelper.WriteLog(fileUrl.Message);
-                XtraMessageBox.Show($"下载文件失效，更新失败，请稍后再试");
+                LogHelper.WriteLog(execute.Message);
+                XtraMessageBox.Show("下载文件失效，更新失败，请稍后再试");
                 this.Invoke(new Action(() => this.Close()));
                 return;
             }
@@ -65,7 +65,7 @@ namespace PrinterMessageForm.installForm
             catch (Exception ex)
             {
                 LogHelper.WriteLog("文件解压失败：" + ex.Message);
-                XtraMessageBox.Show($"文件解压失败，更新失败，请稍后再试");
+                XtraMessageBox.Show("文件解压失败，更新失败，请稍后再试");
                 this.Invoke(new Action(() => this.Close()));
                 return;
             }
@@ -76,17 +76,17 @@ namespace PrinterMessageForm.installForm
 
             //写入新版
             ReadConfig.LatestVersion = jsonData?["versionNumber"].ToString();
-            DataFunction.WriteTextToFile(AppDomain.CurrentDomain.BaseDirectory + $"veraoktqsd", ReadConfig.LatestVersion);
+            DataFunction.WriteTextToFile(AppDomain.CurrentDomain.BaseDirectory + LocalConfigFileName.LatestVersion, ReadConfig.LatestVersion);
             LogHelper.WriteLog("新版本号：" + ReadConfig.LatestVersion);
 
 
             UpdateProcess("更新完成...", 100);
 
-            var data = DataFunction.UpdateInstallForm(key.ToString());
-            if (!data.IsOk)
+            var result = DataFunction.UpdateInstallForm(encryptVersionCode);
+            if (!result.IsOk)
             {
-                LogHelper.WriteLog("更新服务失败:" + data.Message);
-                XtraMessageBox.Show($"启动更新程序失败，更新失败，请稍后再试");
+                LogHelper.WriteLog("更新服务失败:" + result.Message);
+                XtraMessageBox.Show("启动更新程序失败，更新失败，请稍后再试");
                 this.Invoke(new Action(() => this.Close()));
             }
         }
