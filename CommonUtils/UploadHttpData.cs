@@ -50,8 +50,7 @@ namespace CommonUtils
             string url = _ip + "/api/iot-counter";
             HttpHelper http = new HttpHelper();
 
-            var sendData = sendDateReportData;
-            var sendDataJson = JsonConvert.SerializeObject(sendData);
+            var sendDataJson = JsonConvert.SerializeObject(sendDateReportData);
             var sendResult = http.Post(url, sendDataJson, new List<string[]>());
 
             GetReturnData(sendResult, result, "/api/iot-counter");
@@ -80,8 +79,7 @@ namespace CommonUtils
             string url = _ip  + "/api/iot-state";
             HttpHelper http = new HttpHelper();
 
-            var sendData = sendFaultCodeData;
-            var sendDataJson = JsonConvert.SerializeObject(sendData);
+            var sendDataJson = JsonConvert.SerializeObject(sendFaultCodeData);
             var sendResult = http.Post(url, sendDataJson, new List<string[]>());
 
             GetReturnData(sendResult, result, "/api/iot-state");
@@ -105,8 +103,7 @@ namespace CommonUtils
             string url = _ip + "/api/iot-powder";
             HttpHelper http = new HttpHelper();
 
-            var sendData = sendPowderData;
-            var sendDataJson = JsonConvert.SerializeObject(sendData);
+            var sendDataJson = JsonConvert.SerializeObject(sendPowderData);
             var sendResult = http.Post(url, sendDataJson, new List<string[]>());
 
             GetReturnData(sendResult, result, "/api/iot-powder");
@@ -131,8 +128,7 @@ namespace CommonUtils
             string url = _ip + "/seeyon/rest/dataReportResources/updateMachineInfo" + "?token=" + tokenData.Message;
             HttpHelper http = new HttpHelper();
 
-            var sendData = sendMachineInfo;
-            var sendDataJson = JsonConvert.SerializeObject(sendData);
+            var sendDataJson = JsonConvert.SerializeObject(sendMachineInfo);
             var sendResult = http.Post(url, sendDataJson, new List<string[]>());
 
             GetReturnData(sendResult, result, "");

@@ -22,13 +22,13 @@ namespace CommonUtils
             {
                 using (StreamReader streamReader = new StreamReader(jsonFile, System.Text.Encoding.UTF8))
                 {
-                    resultJson = streamReader.ReadToEnd().ToString();
+                    resultJson = streamReader.ReadToEnd();
                 }
             }
 
-            var noNoEncrypt = CryptoHelper.Decrypt(resultJson);
+            var decryptedJson = CryptoHelper.Decrypt(resultJson);
             //把设备信息写入MachineConfigs对象
-            machineConfigs = JsonConvert.DeserializeObject<List<MachineConfig>>(noNoEncrypt);
+            machineConfigs = JsonConvert.DeserializeObject<List<MachineConfig>>(decryptedJson);
         }
     }
 }

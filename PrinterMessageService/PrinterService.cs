@@ -247,9 +247,7 @@ namespace PrinterMessageService
                 {
                     foreach (var printerOid in ReadConfig.printerOidConfigs.Brand)
                     {
-                        var oid = printerOid.Oid;
-
-                        var snmpData = SnmpHelper.GetDataByOid(oid, machine.IpAddress, machine.Port);
+                        var snmpData = SnmpHelper.GetDataByOid(printerOid.Oid, machine.IpAddress, machine.Port);
 
                         machine.Brand = snmpData.FirstOrDefault()?.Value;
                         if (!string.IsNullOrEmpty(machine.Brand))
@@ -268,9 +266,7 @@ namespace PrinterMessageService
                         // 查询BrandAndMode
                         foreach (var printerOid in ReadConfig.printerOidConfigs.BrandAndMode)
                         {
-                            var oid = printerOid.Oid;
-
-                            var snmpData = SnmpHelper.GetDataByOid(oid, machine.IpAddress, machine.Port);
+                            var snmpData = SnmpHelper.GetDataByOid(printerOid.Oid, machine.IpAddress, machine.Port);
 
                             var brand = snmpData.FirstOrDefault()?.Value;
 
@@ -637,7 +633,7 @@ namespace PrinterMessageService
 
         private static void CheckService()
         {
-            var EncryptVersionCode = CryptoHelper.Encrypt(ReadConfig.LatestVersion);
+            var encryptVersionCode = CryptoHelper.Encrypt(ReadConfig.LatestVersion);
 
             LogHelper.WriteLog("当前版本:" + ReadConfig.LatestVersion);
 
@@ -700,13 +696,13 @@ namespace PrinterMessageService
             // 写入新版本
             ReadConfig.LatestVersion = versionObject?["versionNumber"].ToString();
 
-            DataFunction.WriteTextToFile(AppDomain.CurrentDomain.BaseDirectory + "veraoktqsd",
+            DataFunction.WriteTextToFile(AppDomain.CurrentDomain.BaseDirectory + LocalConfigFileName.LatestVersion,
                 ReadConfig.LatestVersion);
 
             LogHelper.WriteLog("新版本号：" + ReadConfig.LatestVersion);
 
             // 没有问题后更新服务
-            var result = DataFunction.UpdateService(EncryptVersionCode);
+            var result = DataFunction.UpdateService(encryptVersionCode);
 
             if (!result.IsOk)
             {

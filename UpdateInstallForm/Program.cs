@@ -65,7 +65,7 @@ namespace UpdateInstallForm
         static void StartUpdatedApp()
         {
             // 启动升级后的主程序
-            Process process = Process.Start(Path.Combine(originalExePath, "PrinterMessageForm.exe"));
+            Process.Start(Path.Combine(originalExePath, "PrinterMessageForm.exe"));
         }
 
         static void SendCloseCommand()

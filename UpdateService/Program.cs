@@ -18,8 +18,7 @@ namespace UpdateService
                 StopService();
                 System.Threading.Thread.Sleep(20000);
                 CopyFiles(args[0],args[1]);
-                string rt = args[0] + "    " + args[1];
-                LogHelper.WriteLog(rt);
+                LogHelper.WriteLog(args[0] + "    " + args[1]);
                 string[] files = Directory.GetFiles(args[0]);
                 foreach (string file in files)
                 {
@@ -40,8 +39,8 @@ namespace UpdateService
                     writeStream.SetLength(0);
 
                     //定义文件编码
-                    Byte[] userWriter = new UTF8Encoding(true).GetBytes(args[2]);
-                    writeStream.Write(userWriter, 0, userWriter.Length);
+                    Byte[] content = new UTF8Encoding(true).GetBytes(args[2]);
+                    writeStream.Write(content, 0, content.Length);
 
                     //关闭流的链接
                     writeStream.Close();
