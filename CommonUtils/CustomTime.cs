@@ -1,7 +1,3 @@
-/*
- * Holds five interval values, one for each upload or check task, as doubles with no unit fixed
- * here; a value that is never set stays zero.
- */
 namespace CommonUtils
 {
     public class CustomTime

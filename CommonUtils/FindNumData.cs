@@ -1,13 +1,5 @@
-/*
- * A plain record for one coded reading of a brand and series, carrying its data, state,
- * description, fault code, paper code and fault description.
- */
 namespace CommonUtils
 {
-    /// <summary>
-    /// Every field is a string and none is initialised, so each starts as null, and numeric codes
-    /// are kept as text.
-    /// </summary>
     public class FindNumData
     {
         /// <summary>

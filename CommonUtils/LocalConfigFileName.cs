@@ -1,7 +1,3 @@
-/*
- * Supplies four fixed strings as public static fields; they are not readonly, so any code can
- * reassign them at run time.
- */
 namespace CommonUtils
 {
     public static class LocalConfigFileName

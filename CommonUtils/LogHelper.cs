@@ -1,10 +1,3 @@
-/*
- * Writes timestamped lines to a per-day text file when the debug setting allows it, and can also
- * report a message for one machine to the server. WriteLog is the single entry point. TryCatchLog
- * reduces an exception to its innermost cause, formats it into a text block and passes it to
- * WriteLog. A static list remembers messages that were already reported, so each distinct text is
- * uploaded at most once per process run.
- */
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -1,6 +1,3 @@
-/*
- * Pairs a MAC string with a machine number string, both plain text.
- */
 namespace CommonUtils
 {
     public class MacMachineNumber

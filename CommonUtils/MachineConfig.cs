@@ -1,13 +1,5 @@
-/*
- * Plain data types for one monitored machine, its page counters, and brand-specific value
- * mappings; none of them carries behaviour.
- */
 namespace CommonUtils
 {
-    /// <summary>
-    /// LogHelper.WriteLog copies Brand, Mode, IpAddress and Port from this type into each uploaded
-    /// error, with Port turned into text.
-    /// </summary>
     public class MachineConfig
     {
         public string Brand { get; set; }
@@ -32,10 +24,6 @@ namespace CommonUtils
         public string groupName { get; set; }
     }
 
-    /// <summary>
-    /// Holds fifth_counter in addition to the two counters that MachineConfig also has;
-    /// MachineConfig has no field for it.
-    /// </summary>
     public class Counter
     {
         public long black_white_counter { get; set; }
@@ -43,9 +31,6 @@ namespace CommonUtils
         public long fifth_counter { get; set; }
     }
 
-    /// <summary>
-    /// All five fields are strings, so Value keeps any number as text.
-    /// </summary>
     public class MateValueConfig
     {
         public string Brand { get; set; }

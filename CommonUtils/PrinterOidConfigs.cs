@@ -1,8 +1,3 @@
-/*
- * Plain data holders for lists of OID entries, one list per kind of reading such as brand, mode,
- * counters, toner or state, with each entry scoped by brand and mode. Nothing here filters, orders
- * or validates the lists, and a property left unset stays null rather than empty.
- */
 using System;
 using System.Collections.Generic;
 
@@ -33,17 +28,11 @@ namespace CommonUtils
 
     }
 
-    /// <summary>
-    /// Brand, Mode and Oid are free text, and this class defines no matching rules for them.
-    /// </summary>
     public class OidConfig
     {
         public string Brand { get; set; }
         public string Mode { get; set; }
         public string Oid { get; set; }
-        /// <summary>
-        /// Only stored: nothing in this class sorts by it, and it is zero when unset.
-        /// </summary>
         public int Sort { get; set; }
     }
 }

@@ -1,11 +1,3 @@
-/*
- * Gives a shared base window that asks before an unfinished setup quits, closes the other open
- * windows and, unless a help window is closing, sends "Close" over a local named pipe.
- * OnFormClosing drives this: it calls CloseAllForms for the prompt, and the static flags carry the
- * user's answer across every window that then closes. Separately, SetPopupForm walks the controls
- * once and passes each layout control to SetLayoutControl, which styles its buttons, pictures,
- * groups and grids and recurses into nested layouts.
- */
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;

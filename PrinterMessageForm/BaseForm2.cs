@@ -1,12 +1,3 @@
-/*
- * Gives the installer's dialogs one shared look and one shared exit path. After its controls
- * exist, a dialog calls SetPopupForm, which sets the window icon and walks the top-level controls
- * and layout items. Each one goes to a per-type styler that takes font, size and alignment values
- * from appSettings through lazily cached properties. A style applies only where a setting parses
- * to a usable value; missing, unparseable or non-positive entries keep the designer's value.
- * Closing any dialog runs through OnFormClosing and CloseAllForms, which share static flags across
- * every open dialog, so one Yes/No answer closes all windows at once.
- */
 namespace PrinterMessageForm {
     using DecrptForm;
     using DevExpress.Utils;

@@ -1,10 +1,3 @@
-/*
- * Gives derived dialogs a shared setup step. SetPopupForm centers the window, disables maximizing,
- * and passes each top-level LayoutControl to SetLayoutControl. SetLayoutControl locks runtime
- * customization, right-aligns group captions, sends button items to SetButton, gives picture
- * editors a light gray background, and recurses into nested layout controls. Only controls that
- * already exist when SetPopupForm runs are styled.
- */
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -86,9 +79,6 @@ namespace UninstallForm
 
         }
 
-        /// <summary>
-        /// Releases the designer component container before the base form's own cleanup.
-        /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
