@@ -205,26 +205,26 @@ namespace PrinterMessageForm
                 }
             }
             // 遍历布局控件的控件
-            foreach (Control ctrl1 in ctrl.Controls)
+            foreach (Control childControl in ctrl.Controls)
             {
-                // 判断为gird控件
-                if (ctrl1 is GridControl)
+                // 判断为grid控件
+                if (childControl is GridControl)
                 {
-                    SetGirdControl(ctrl1 as GridControl);
+                    SetGridControl(childControl as GridControl);
                 }
                 // 判断为布局控件
-                if (ctrl1 is LayoutControl)
+                if (childControl is LayoutControl)
                 {
                     // Recursion gives nested layout controls the same styling at any depth.
-                    SetLayoutControl(ctrl1 as LayoutControl);
+                    SetLayoutControl(childControl as LayoutControl);
                 }
             }
         }
         #endregion
 
-        #region gird表格无分组格式化
+        #region grid表格无分组格式化
 
-        protected void SetGirdControl(GridControl item)
+        protected void SetGridControl(GridControl item)
         {
             // Views of other types are left unchanged.
             if (item.MainView is GridView)

@@ -175,7 +175,7 @@ namespace PrinterMessageService
                 LogHelper.WriteLog("查询异常数据配置失败");
             }
 
-            GetLocalTime();
+            GetLocalCustomTime();
 
             UploadMachineMsg(true);
             LogHelper.WriteLog("查询基本信息并上报结束");
@@ -212,7 +212,7 @@ namespace PrinterMessageService
             }
             else
             {
-                GetLocalTime();
+                GetLocalCustomTime();
             }
 
             DataFunction.CleanLog();
@@ -389,7 +389,7 @@ namespace PrinterMessageService
             _localMachineTimer.Enabled = true;
         }
 
-        private void GetLocalTime()
+        private void GetLocalCustomTime()
         {
             double cTime = 120;
 

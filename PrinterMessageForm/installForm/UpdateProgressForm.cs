@@ -23,19 +23,19 @@ namespace PrinterMessageForm.installForm
         {
             var encryptVersionCode = CryptoHelper.Encrypt(ReadConfig.LatestVersion);
 
-            UpdateProcess("检查本地文件...", 10);
+            UpdateProgress("检查本地文件...", 10);
             //1.查询最新的更新文件
             var execute = UploadHttpData.FindFormLatestVersion();
 
             string targetPath = AppDomain.CurrentDomain.BaseDirectory + "updateInstallForm\\downloadFile\\file.zip";
             JObject jsonData = null;
-            UpdateProcess("查询最新文件...", 30);
+            UpdateProgress("查询最新文件...", 30);
             if (execute.IsOk)
             {
                 jsonData = JObject.Parse(execute.Value.ToString());
 
                 //下载文件到本地磁盘
-                UpdateProcess("下载文件...", 50);
+                UpdateProgress("下载文件...", 50);
                 JObject formFileJson = JObject.Parse(jsonData["installFile"].ToString());
 
                 var download = UploadHttpData.DownloadLatestFile(formFileJson["url"].ToString(), targetPath);
@@ -56,7 +56,7 @@ namespace PrinterMessageForm.installForm
                 return;
             }
             LogHelper.WriteLog("文件开始解压");
-            UpdateProcess("文件开始解压...", 70);
+            UpdateProgress("文件开始解压...", 70);
             //解压文件
             try
             {
@@ -72,7 +72,7 @@ namespace PrinterMessageForm.installForm
             LogHelper.WriteLog("写入新版本");
 
             //刷新最新版本号
-            UpdateProcess("写入新版本...", 80);
+            UpdateProgress("写入新版本...", 80);
 
             //写入新版
             ReadConfig.LatestVersion = jsonData?["versionNumber"].ToString();
@@ -80,7 +80,7 @@ namespace PrinterMessageForm.installForm
             LogHelper.WriteLog("新版本号：" + ReadConfig.LatestVersion);
 
 
-            UpdateProcess("更新完成...", 100);
+            UpdateProgress("更新完成...", 100);
 
             var result = DataFunction.UpdateInstallForm(encryptVersionCode);
             if (!result.IsOk)
@@ -133,7 +133,7 @@ namespace PrinterMessageForm.installForm
         /// <summary>
         /// 更新安装进度和文本的方法
         /// </summary>
-        private void UpdateProcess(string text, int progress)
+        private void UpdateProgress(string text, int progress)
         {
             if (this.InvokeRequired)
             {
