@@ -136,7 +136,7 @@ namespace CommonUtils
         }
         #endregion
 
-        #region 请求安装设备接口
+        #region 获取数码代码配置接口
         public static ExecuteResult GetFindNumData()
         {
             var result = new ExecuteResult();
@@ -180,7 +180,7 @@ namespace CommonUtils
         }
         #endregion
 
-        #region 获取OID的值接口
+        #region 获取取值配置接口
         public static ExecuteResult FindValueConfig()
         {
             var result = new ExecuteResult();
