@@ -18,7 +18,7 @@ namespace CommonUtils.BrandObject
             machineConfig.Speed = DataFunction.ConvertToInt(GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Speed)?.FirstOrDefault()?.Value);
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid)?.FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
             var counter = GetCounter(machineConfig);
             machineConfig.black_white_counter = counter.black_white_counter;
             machineConfig.colour_counter = counter.colour_counter;
@@ -57,10 +57,10 @@ namespace CommonUtils.BrandObject
             {
                 if (DataFunction.IsMateValue(powder_Bottle, MateValueConfigs.FindAll(c => c.Item == "品红色墨盒")))
                 {
-                    return 1;
+                    return (int)MachineColourType.Color;
                 }
             }
-            return 0;
+            return (int)MachineColourType.WhiteAndBlack;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace CommonUtils.BrandObject
               * 1、查是否有计数器配置
               * 2、再查黑白机时间配置
               * */
-            if (machineConfig.ColourType == 0)
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
                 List<TableData> tableDatas = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
 
@@ -119,7 +119,7 @@ namespace CommonUtils.BrandObject
                     LogHelper.WriteLog("黑白机查询不到计数器：" + Newtonsoft.Json.JsonConvert.SerializeObject(machineConfig), true, machineConfig);
                 }
             }
-            else if (machineConfig.ColourType == 1)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 foreach (var oidConfig in ReadConfig.printerOidConfigs.Epson_counter_black)
                 {
@@ -326,7 +326,7 @@ namespace CommonUtils.BrandObject
                     {
                         LogHelper.WriteLog("根据粉瓶找粉量失败，粉瓶描述：" + item.Value + "：" + Newtonsoft.Json.JsonConvert.SerializeObject(machineConfig), false);
                     }
-                    if (machineConfig.ColourType == 0)
+                    if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                     {
                         sendPowderData.counter = counter.black_white_counter;
                     }

@@ -14,7 +14,7 @@ namespace CommonUtils.BrandObject
             machineConfig.Speed = DataFunction.ConvertToInt(GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Speed).FirstOrDefault()?.Value);
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid).FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
 
             var counter = GetCounter(machineConfig);
             machineConfig.black_white_counter = counter.black_white_counter;
@@ -54,10 +54,10 @@ namespace CommonUtils.BrandObject
                 }
                 if (total > 0)
                 {
-                    return 1;
+                    return (int)MachineColourType.Color;
                 }
             }
-            return 0;
+            return (int)MachineColourType.WhiteAndBlack;
         }
 
         public override void UploadMachineMsg(MachineConfig machineConfig)
@@ -83,7 +83,7 @@ namespace CommonUtils.BrandObject
         public override Counter GetCounter(MachineConfig machineConfig)
         {
             Counter counter = new Counter();
-            if (machineConfig.ColourType == 0)
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
                 var blackValue = DataFunction.ConvertToInt64(GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_blackMachine).FirstOrDefault()?.Value);
                 counter.black_white_counter = blackValue;
@@ -92,7 +92,7 @@ namespace CommonUtils.BrandObject
                     LogHelper.WriteLog("黑白机查询不到计数器：" + JsonConvert.SerializeObject(machineConfig), true, machineConfig);
                 }
             }
-            else if (machineConfig.ColourType == 1)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 foreach (var item in ReadConfig.printerOidConfigs.KM_counter_black)
                 {
@@ -268,7 +268,7 @@ namespace CommonUtils.BrandObject
                     powderData.toneyNum = DataFunction.ConvertToInt64(GetValueByOid.GetValueByTwoOid(machineConfig, powderItem.Oid, ReadConfig.printerOidConfigs.Powder_Num).FirstOrDefault()?.Value);
 
                     #region 2020年8月19日（老款彩机改动）
-                    if (machineConfig.ColourType == 0)
+                    if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                     {
                         //黑机只上传黑色，黑色=统计计数器(BW)
                         powderData.counter = counter.black_white_counter;

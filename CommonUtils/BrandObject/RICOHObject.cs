@@ -13,7 +13,7 @@ namespace CommonUtils.BrandObject
             machineConfig.Speed = (GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Speed).FirstOrDefault()?.Value).ConvertToInt();
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid).FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
 
             Counter counter = GetCounter(machineConfig);
             machineConfig.black_white_counter = counter.black_white_counter;
@@ -27,9 +27,9 @@ namespace CommonUtils.BrandObject
             foreach (string s in counterData)
             {
                 if (s.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "彩色计数器")))
-                    return 1;
+                    return (int)MachineColourType.Color;
             }
-            return 0;
+            return (int)MachineColourType.WhiteAndBlack;
         }
 
         public override void UploadMachineMsg(MachineConfig machineConfig)
@@ -43,7 +43,7 @@ namespace CommonUtils.BrandObject
         public override Counter GetCounter(MachineConfig machineConfig)
         {
             Counter counter = new Counter();
-            if (machineConfig.ColourType == 0) //黑白机
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack) //黑白机
             {
                 List<TableData> counterInfo = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (TableData tableData in counterInfo)
@@ -69,7 +69,7 @@ namespace CommonUtils.BrandObject
                     LogHelper.WriteLog($"黑白机查询不到计数器：{Newtonsoft.Json.JsonConvert.SerializeObject(machineConfig)}", true, machineConfig);
                 }
             }
-            else if (machineConfig.ColourType == 1)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 List<TableData> counterInfo = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (TableData tableData in counterInfo)
@@ -277,7 +277,7 @@ namespace CommonUtils.BrandObject
                         LogHelper.WriteLog($"根据粉瓶找粉量失败，粉瓶描述：{toney.Value}：{Newtonsoft.Json.JsonConvert.SerializeObject(machineConfig)}", false, null);
                     }
 
-                    if (machineConfig.ColourType == 0)
+                    if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                     {
                         sendPowderData.counter = counter.black_white_counter;
                     }

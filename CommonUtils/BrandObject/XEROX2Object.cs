@@ -19,7 +19,7 @@ namespace CommonUtils.BrandObject
             machineConfig.Speed = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Speed)?.FirstOrDefault()?.Value.ConvertToInt() ?? 0;
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid)?.FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
             var counter = GetCounter(machineConfig);
             machineConfig.black_white_counter = counter.black_white_counter;
             machineConfig.colour_counter = counter.colour_counter;
@@ -33,10 +33,10 @@ namespace CommonUtils.BrandObject
             {
                 if (value.IsMateValue(MateValueConfigs.FindAll(c => c.Item == "彩色计数器")))
                 {
-                    return 1;
+                    return (int)MachineColourType.Color;
                 }
             }
-            return 0;
+            return (int)MachineColourType.WhiteAndBlack;
         }
         /// <summary>
         /// 上传机器信息
@@ -62,7 +62,7 @@ namespace CommonUtils.BrandObject
         {
             Counter result = new Counter();
             //黑白 机
-            if (machineConfig.ColourType == 0)
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
                 var content = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (TableData item in content)
@@ -89,7 +89,7 @@ namespace CommonUtils.BrandObject
                 }
             }
             //彩机
-            else if (machineConfig.ColourType == 1)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 var content = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (var item in content)
@@ -273,7 +273,7 @@ namespace CommonUtils.BrandObject
                 {
                     sendPowderData.toneyNum = num;
                 }
-                if (machineConfig.ColourType == 0)
+                if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                 {
                     sendPowderData.counter = counter.black_white_counter;
                 }

@@ -21,7 +21,7 @@ namespace CommonUtils.BrandObject
             machineConfig.Speed = DataFunction.ConvertToInt(GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Speed).FirstOrDefault()?.Value);
             machineConfig.DevOid = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.DevOid).FirstOrDefault()?.Value;
             machineConfig.ColourType = GetColor(machineConfig);
-            machineConfig.ColourTypeStr = machineConfig.ColourType == 1 ? "彩机" : "黑白机";
+            machineConfig.ColourTypeStr = machineConfig.ColourType == (int)MachineColourType.Color ? "彩机" : "黑白机";
             Counter counter = GetCounter(machineConfig);
             machineConfig.black_white_counter = counter.black_white_counter;
             machineConfig.colour_counter = counter.colour_counter;
@@ -36,9 +36,9 @@ namespace CommonUtils.BrandObject
             List<string> listOidValue = listData.Select(c => c.Value).ToList();
             foreach (string value in listOidValue)
             {
-                if (DataFunction.IsMateValue(value, MateValueConfigs.FindAll(c => c.Item == "彩色计数器"))) return 1;
+                if (DataFunction.IsMateValue(value, MateValueConfigs.FindAll(c => c.Item == "彩色计数器"))) return (int)MachineColourType.Color;
             }
-            return 0;
+            return (int)MachineColourType.WhiteAndBlack;
         }
         /// <summary>
         /// 上报机器基础数据
@@ -59,7 +59,7 @@ namespace CommonUtils.BrandObject
         public override Counter GetCounter(MachineConfig machineConfig)
         {
             Counter counter = new Counter();
-            if (machineConfig.ColourType == 0)
+            if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
             {
                 List<TableData> listData = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (var item in listData)
@@ -83,7 +83,7 @@ namespace CommonUtils.BrandObject
                     LogHelper.WriteLog($"黑白机查询不到计数器：{JsonConvert.SerializeObject(machineConfig)}", true, machineConfig);
                 }
             }
-            else if (machineConfig.ColourType == 1)
+            else if (machineConfig.ColourType == (int)MachineColourType.Color)
             {
                 List<TableData> listData = GetValueByOid.GetValue(machineConfig, ReadConfig.printerOidConfigs.Counter_content);
                 foreach (var item in listData)
@@ -271,7 +271,7 @@ namespace CommonUtils.BrandObject
                     {
                         powderData.toneyNum = valnum;
                     }
-                    if (machineConfig.ColourType == 0)
+                    if (machineConfig.ColourType == (int)MachineColourType.WhiteAndBlack)
                     {
                         powderData.counter = counter.black_white_counter;
                     }
