@@ -139,7 +139,7 @@ namespace CommonUtils
             long value = 0;
             foreach (byte b in bytes.Skip(1))
             {
-                value = (value << 7) | (long)(b & 0x7F);
+                value = (value << 7) | (b & 0x7F);
                 if ((b & 0x80) == 0)
                 {
                     parts.Add(value);
